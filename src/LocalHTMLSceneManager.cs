@@ -1,0 +1,44 @@
+using UnityEngine;
+
+public class LocalHTMLSceneManager : MonoBehaviour
+{
+    public string fileName;
+    public string htmlText;
+
+    public void LoadFromFile()
+    {
+        var webView = CreateWebView();
+        
+        webView.url = UniWebViewHelper.streamingAssetURLForPath(fileName);
+        webView.Load();
+        
+        webView.Show(false, UniWebViewTransitionEdge.None, 0.4f, null);
+    }
+
+    public void LoadFromText()
+    {
+        var webView = CreateWebView();
+
+        webView.LoadHTMLString(htmlText, null);
+
+        webView.Show(false, UniWebViewTransitionEdge.None, 0.4f, null);
+    }
+
+    /// <summary>
+    /// Reuses a GameObject named "WebView" if one exists. Each call still adds another UniWebView
+    /// component to it.
+    /// </summary>
+    UniWebView CreateWebView()
+    {
+        var webViewGameObject = GameObject.Find("WebView");
+        if (webViewGameObject == null)
+        {
+            webViewGameObject = new GameObject("WebView");
+        }
+
+        var webView = webViewGameObject.AddComponent<UniWebView>();
+        webView.toolBarShow = true;
+
+        return webView;
+    }
+}
