@@ -140,7 +140,7 @@ public class CreditPlayer : MonoBehaviour {
         Resources.UnloadUnusedAssets();
         MainManager.Instance.IsRebirth = true;
 
-        PlayerSave.Instance.addAchieve(AchieveEnum.Rebirth, new SuperBigNum(1f));
+        PlayerSave.Instance.addAchieve(AchieveEnum.Rebirth, new SuperBigNum(1f, 0));
         // Each run through End moves both counters up by one, so a run must reach it only once.
         PlayerSave.Instance.Info.round += 1;
         PlayerSave.Instance.Info.storyRound += 1;

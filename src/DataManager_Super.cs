@@ -166,7 +166,7 @@ public class DataManager_Super : MonoBehaviour
     {
         try
         {
-            string name = E_DataName.valvatecEvent.ToString();
+            string name = E_DataName.buhoEvent.ToString();
             dbuhoEvent = JsonConvert.DeserializeObject<List<basebuhoEvent>>(GameDataString[name] as string);
             GameData.Add(name, dbuhoEvent);
         }
@@ -179,7 +179,7 @@ public class DataManager_Super : MonoBehaviour
     {
         try
         {
-            string name = E_DataName.valvatecScript.ToString();
+            string name = E_DataName.buhoScript.ToString();
             dbuhoScript = JsonConvert.DeserializeObject<List<basebuhoScript>>(GameDataString[name] as string);
             GameData.Add(name, dbuhoScript);
         }
@@ -192,7 +192,7 @@ public class DataManager_Super : MonoBehaviour
     {
         try
         {
-            string name = E_DataName.valvatecPrecondition.ToString();
+            string name = E_DataName.buhoPrecondition.ToString();
             dbuhoPrecondition = JsonConvert.DeserializeObject<List<basebuhoPrecondition>>(GameDataString[name] as string);
             GameData.Add(name, dbuhoPrecondition);
         }
@@ -205,7 +205,7 @@ public class DataManager_Super : MonoBehaviour
     {
         try
         {
-            string name = E_DataName.valvatecGameReward.ToString();
+            string name = E_DataName.buhoGameReward.ToString();
             dbuhoGameReward = JsonConvert.DeserializeObject<List<basebuhoGameReward>>(GameDataString[name] as string);
             GameData.Add(name, dbuhoGameReward);
         }
@@ -218,7 +218,7 @@ public class DataManager_Super : MonoBehaviour
     {
         try
         {
-            string name = E_DataName.valvatecStory.ToString();
+            string name = E_DataName.buhoStory.ToString();
             dbuhoStory = JsonConvert.DeserializeObject<List<basebuhoStory>>(GameDataString[name] as string);
             GameData.Add(name, dbuhoStory);
         }

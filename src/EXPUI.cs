@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MEC;
-using Torsazo.World;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using MEC;
-using QMr;
-using QMr.Ctl;
+using static QMr;
+using static QMr.Ctl;
 using UnityEngine;
 
 /// <summary>

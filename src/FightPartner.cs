@@ -5,7 +5,6 @@ using Spine.Unity;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TeachingData;
 using UnityEngine;
 
 /// <summary>

@@ -70,7 +70,7 @@ public static class GeneralUtility
     }
 
     // Get script by type name
-    public static T GetTypeInChildren<T>(Transform _parent, string _name)
+    public static T GetTypeInChildren<T>(this Transform _parent, string _name)
     {
         T _t = default(T);
         var _ts = _parent.GetComponentsInChildren<T>();
@@ -92,7 +92,7 @@ public static class GeneralUtility
     }
 
     // for get private value
-    public static object GetValueFromType<T>(T _type, string _fieldName)
+    public static object GetValueFromType<T>(this T _type, string _fieldName)
     {
         object retVal = null;
         // GetField with no binding flags finds only public instance fields, so private fields

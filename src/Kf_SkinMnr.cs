@@ -200,7 +200,7 @@ public class Kf_SkinMnr : MonoBehaviour
             {
                 PlayerSave.Instance.Info.curHeroSkin = this.CurID;
 
-                if (BattleManager.Instance.Hero.SummonLaunching == false)
+                if (BattleManager.Instance.Hero.SummonLaunching == E_SummonType.None)
                 {
                    BattleManager.Instance.Hero.ChangeSkin(this.CurID);
                 }

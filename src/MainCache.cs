@@ -1,6 +1,5 @@
 using System.Text;
 using UnityEngine;
-using DalraRo;
 
 /// <summary>
 /// This is a struct, so copies made by assignment or passing by value keep their own HasCache flag.

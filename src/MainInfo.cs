@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DalraRo;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -536,7 +535,7 @@ public class MainInfo : MonoBehaviour
 
     // _idx는 PlayerSave.Instance.Info.stampPartnerIdx값 들어감.
     // _isHero면 true
-    public string GetHeroCHExpression(int _idx, bool _isHero)
+    public string GetHeroCHExpression(int _idx, bool _isHero = true)
     {
         string _expression = string.Empty;
 

@@ -1,8 +1,6 @@
-using Biubiubiu.LZString;
 using DG.Tweening;
 using Firebase;
 using Firebase.Auth;
-using Firebase.Unity.Editor;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +9,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Google;
-using DevToDev;
 using MEC;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
@@ -19,11 +16,8 @@ using GooglePlayGames.BasicApi.SavedGame;
 using System.Security.Cryptography;
 using UnityEngine.Purchasing;
 using System.IO;
-using BLesting;
 using Newtonsoft.Json;
 using Firebase.Database;
-using UnityEngine.Networking;
-using MiniJSON;
 
 public class MainManager : MonoBehaviour
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using QMr;
-using QMr.Ctl;
+using static QMr;
+using static QMr.Ctl;
 using UnityEngine;
 
 /// <summary>

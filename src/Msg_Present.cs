@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Core.Services;
 using MEC;
 using UnityEngine;
 using UnityEngine.Purchasing;

@@ -735,6 +735,8 @@ public struct SuperBigNum
         return wRevert;
     }
 
+    public string ToStringForever() { return ToDODOLODODODOLODODODOLODODADADAString(); }
+
     public JSONObject ToDODOLODODODOLODODODOLODODADADAJson()
     {
         JSONObject wJson = new JSONObject();

@@ -368,11 +368,11 @@ public class PlayerSave : MonoBehaviour
 
     public bool IsHeroSkinUnlocked(int _idx)
 	{
-		return true;
+		return Info.heroSkinUnlock[_idx];
 	}
     public bool IsPartnerSkinUnlocked(int _partnerIdx, int _skinIdx)
 	{
-		return true;
+		return Info.partnerInfo[_partnerIdx].skinUnlock[_skinIdx];
 	}
 
     public float AddMiles(float _distance)
@@ -405,7 +405,7 @@ public class PlayerSave : MonoBehaviour
     }
     public SuperBigNum UseCrystal(SuperBigNum _amount)
     {
-        Info.Exp += _amount;
+        Info.Exp -= _amount;
 		BattleManager.Instance.ExpCrystalController.UpdateCrystalLabel (Info.Exp.ToString ());
         return Info.Exp;
     }
@@ -431,7 +431,7 @@ public class PlayerSave : MonoBehaviour
     }
     public int UseGold(int _amount)
     {
-        Info.gold += _amount;
+        Info.gold -= _amount;
 		BattleManager.Instance.MoneyController.UpdateMoney();
 		MainManager.Instance.Cloud_SaveGameData(false);
         return Info.gold;
@@ -452,7 +452,7 @@ public class PlayerSave : MonoBehaviour
     }
     public int UseTalentPoint(int _amount)
     {
-        Info.talentPoint += _amount;
+        Info.talentPoint -= _amount;
         BattleManager.Instance.MoneyController.UpdateMoney();
         return Info.talentPoint;
     }
@@ -530,7 +530,7 @@ public class PlayerSave : MonoBehaviour
         return Info.talent[_idx].lv;
     }
 
-    public int PartnerUpgrade(int _idx, int _riseLv)
+    public int PartnerUpgrade(int _idx, int _riseLv = 1)
     {
         bool _condition = Info.partnerInfo[_idx].isLock ||
                           Info.partnerInfo[_idx].isDead ||

@@ -1,5 +1,4 @@
 using valvatec.EasyTimer;
-using Core.Services;
 using MEC;
 using System;
 using System.Collections.Generic;

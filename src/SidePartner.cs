@@ -62,11 +62,11 @@ public class SidePartner : BaseForm
     /// </summary>
     private bool _multipleLvBtnShowing = false;
 
-    private SuperBigNum _nextCost1 = null;
+    private SuperBigNum _nextCost1;
 
-    private SuperBigNum _nextCost10 = null;
+    private SuperBigNum _nextCost10;
 
-    private SuperBigNum _nextCost100 = null;
+    private SuperBigNum _nextCost100;
 
     private int[] _lvUp10 = null;
 

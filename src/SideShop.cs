@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Timers;
-using GarlaRix.Runtime;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using MEC;
@@ -353,7 +352,7 @@ public class SideShop : BaseForm
                     return;
                 }
 
-                if (BattleManager.Instance.Hero.SummonLaunching != SummonRealTimeLaunch.None)
+                if (BattleManager.Instance.Hero.SummonLaunching != E_SummonType.None)
                 {
                     BattleManager.Instance.MsgBarController.ShowMsgBar(MainInfo.GetLang("msg_000030"));
                     return;
@@ -365,8 +364,8 @@ public class SideShop : BaseForm
                 }
 
                 BattleManager.Instance.StartDirectlyKill();
-                // 使用不升成就使用
-                PlayerSave.Instance.addAchieve(AchieveEnum.WeakPointKill, new SuperBigNum(1), false);
+                // 累計弱點擊殺成就
+                PlayerSave.Instance.addAchieve(AchieveEnum.WeakPointKill, new SuperBigNum(1, 0), false);
                 break;
             case 560006:
                 // 暫停怪物攻擊5秒

@@ -1,6 +1,5 @@
 using UnityEngine;
 using MEC;
-using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 
 public class TouchUI : MonoBehaviour {

@@ -1,0 +1,7 @@
+namespace Tutorial
+{
+    /// <summary>
+    /// A trigger event's condition: the event goes on once it returns true.
+    /// </summary>
+    public delegate bool ConditionalEvent();
+}
