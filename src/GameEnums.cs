@@ -229,6 +229,7 @@ public enum FormType
     Msg_Count,
     Msg_Credit,
     Msg_GetAchieve,
+    Msg_GoblinFoundUI,
     Msg_LoadingUI,
     Msg_PartnerLevelUI,
     Msg_PartnerResurrectUI,

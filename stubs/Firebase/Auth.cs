@@ -20,8 +20,8 @@ namespace Firebase.Auth
 
     public class FirebaseUser
     {
-        public string UserId { get { return "local-player"; } }
-        public string Email { get { return "local-player@localhost"; } }
+        public string UserId => "local-player";
+        public string Email => "local-player@localhost";
     }
 
     public class Credential

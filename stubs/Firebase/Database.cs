@@ -16,7 +16,7 @@ namespace Firebase.Database
 
         public DatabaseReference GetReference(string path) => new DatabaseReference(Query.Split(path));
 
-        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "FirebaseDatabase.json"); } }
+        static string FilePath => Path.Combine(Application.persistentDataPath, "FirebaseDatabase.json");
 
         // The file is read on every call, so a test may write it beforehand.
         internal static JObject Load()
@@ -75,8 +75,9 @@ namespace Firebase.Database
         }
 
         /// <summary>
-        /// Sets each child path of the update. Like the project's server rules that make a serial number
-        /// single-use, it only adds: if a child already holds a value, nothing is written and the task faults.
+        /// Sets each child path of the update. The game makes a serial number single-use only by this write,
+        /// relying on the server to refuse it a second time; so an update only adds: if a child already
+        /// holds a value, nothing is written and the task faults (permission denied).
         /// </summary>
         public Task UpdateChildrenAsync(IDictionary<string, object> update)
         {
@@ -96,28 +97,15 @@ namespace Firebase.Database
         static void Set(JObject root, string[] path, object value)
         {
             Debug.Log("Firebase Database: write /" + string.Join("/", path));
-            if (path.Length == 0)
-                return;
-            var parents = new List<JObject> { root };
+            JObject parent = root;
             for (int i = 0; i < path.Length - 1; i++)
             {
-                var next = parents[i][path[i]] as JObject;
+                var next = parent[path[i]] as JObject;
                 if (next == null)
-                    parents[i][path[i]] = next = new JObject();
-                parents.Add(next);
+                    parent[path[i]] = next = new JObject();
+                parent = next;
             }
-            if (value != null)
-            {
-                parents[path.Length - 1][path[path.Length - 1]] = JToken.FromObject(value);
-                return;
-            }
-            // As in Firebase, a removed value takes its emptied parents with it.
-            for (int i = path.Length - 1; i >= 0; i--)
-            {
-                parents[i].Remove(path[i]);
-                if (parents[i].Count > 0)
-                    break;
-            }
+            parent[path[path.Length - 1]] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
         }
     }
 
@@ -128,7 +116,7 @@ namespace Firebase.Database
         internal DataSnapshot(JToken node) => this.node = node;
 
         /// <summary>As Firebase gives it: long, double, string, bool, Dictionary&lt;string, object&gt;, List&lt;object&gt; or null.</summary>
-        public object Value { get { return ToValue(node); } }
+        public object Value => ToValue(node);
 
         public string GetRawJsonValue() => node == null ? null : node.ToString(Formatting.None);
 

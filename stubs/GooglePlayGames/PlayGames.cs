@@ -30,7 +30,8 @@ namespace GooglePlayGames
         {
             readonly Dictionary<string, byte[]> saves = new Dictionary<string, byte[]>();
 
-            public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy, Action<SavedGameRequestStatus, ISavedGameMetadata> callback) => EngineHost.Post(() => callback(SavedGameRequestStatus.Success, new Metadata(filename)));
+            public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy, Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
+                => EngineHost.Post(() => callback(SavedGameRequestStatus.Success, new Metadata(filename)));
 
             public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)
             {
@@ -46,7 +47,8 @@ namespace GooglePlayGames
             }
 
             // No one picks in a picker that isn't shown, so the callback never comes.
-            public void ShowSelectSavedGameUI(string uiTitle, uint maxDisplayedSavedGames, bool showCreateSaveUI, bool showDeleteSaveUI, Action<SelectUIStatus, ISavedGameMetadata> callback) => Debug.Log("Play Games: saved game picker '" + uiTitle + "' (no interface here)");
+            public void ShowSelectSavedGameUI(string uiTitle, uint maxDisplayedSavedGames, bool showCreateSaveUI, bool showDeleteSaveUI, Action<SelectUIStatus, ISavedGameMetadata> callback)
+                => Debug.Log("Play Games: saved game picker '" + uiTitle + "' (no interface here)");
         }
 
         sealed class Metadata : ISavedGameMetadata

@@ -20,7 +20,7 @@ public class JSONObject
     bool isInt;
 
     /// <summary>The number as an int (a fraction is cut off).</summary>
-    public int intnum { get { return (int)whole; } }
+    public int intnum => (int)whole;
 
     public JSONObject() { }
 
@@ -95,27 +95,15 @@ public class JSONObject
         }
     }
 
-    static JSONObject Number(double d, bool isInt)
-    {
-        return new JSONObject { type = Type.NUMBER, n = (float)d, whole = (long)d, isInt = isInt };
-    }
+    static JSONObject Number(double d, bool isInt) => new JSONObject { type = Type.NUMBER, n = (float)d, whole = (long)d, isInt = isInt };
 
-    static JSONObject Text(string s)
-    {
-        return s == null ? new JSONObject() : new JSONObject { type = Type.STRING, str = s };
-    }
+    static JSONObject Text(string s) => s == null ? new JSONObject() : new JSONObject { type = Type.STRING, str = s };
 
-    static JSONObject Bool(bool v)
-    {
-        return new JSONObject { type = Type.BOOL, b = v };
-    }
+    static JSONObject Bool(bool v) => new JSONObject { type = Type.BOOL, b = v };
 
-    public int Count { get { return list == null ? 0 : list.Count; } }
+    public int Count => list == null ? 0 : list.Count;
 
-    public JSONObject this[int index]
-    {
-        get { return list != null && index >= 0 && index < list.Count ? list[index] : null; }
-    }
+    public JSONObject this[int index] => list != null && index >= 0 && index < list.Count ? list[index] : null;
 
     /// <summary>The value of the first field of that name, or null.</summary>
     public JSONObject this[string index]

@@ -42,7 +42,7 @@ namespace UnityEngine.SocialPlatforms
         public readonly Dictionary<string, double> Achievements = new Dictionary<string, double>();
         public readonly Dictionary<string, long> Scores = new Dictionary<string, long>();
 
-        public ILocalUser localUser { get { return user; } }
+        public ILocalUser localUser => user;
 
         public void LoadAchievements(Action<IAchievement[]> callback)
         {
@@ -73,7 +73,7 @@ namespace UnityEngine.SocialPlatforms
         sealed class LocalUser : ILocalUser
         {
             public bool authenticated { get; private set; }
-            public string userName { get { return "Local Player"; } }
+            public string userName => "Local Player";
 
             public void Authenticate(Action<bool> callback)
             {
@@ -90,7 +90,7 @@ namespace UnityEngine.SocialPlatforms
         {
             public string id { get; set; }
             public double percentCompleted { get; set; }
-            public bool completed { get { return percentCompleted >= 100; } }
+            public bool completed => percentCompleted >= 100;
         }
     }
 }
@@ -107,11 +107,11 @@ namespace UnityEngine
             set { active = value; }
         }
 
-        public static ILocalUser localUser { get { return Active.localUser; } }
+        public static ILocalUser localUser => Active.localUser;
 
-        public static void LoadAchievements(Action<IAchievement[]> callback) { Active.LoadAchievements(callback); }
-        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { Active.ReportProgress(achievementID, progress, callback); }
-        public static void ReportScore(long score, string board, Action<bool> callback) { Active.ReportScore(score, board, callback); }
-        public static void ShowLeaderboardUI() { Active.ShowLeaderboardUI(); }
+        public static void LoadAchievements(Action<IAchievement[]> callback) => Active.LoadAchievements(callback);
+        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => Active.ReportProgress(achievementID, progress, callback);
+        public static void ReportScore(long score, string board, Action<bool> callback) => Active.ReportScore(score, board, callback);
+        public static void ShowLeaderboardUI() => Active.ShowLeaderboardUI();
     }
 }

@@ -112,10 +112,11 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        // Depth first, this object first.
+        // Depth first, this object first. The single form wants an active object; the plural form skips the objects
+        // switched off below where it starts (the game refreshes the labels of its hidden forms through it).
         bool Collect<T>(List<T> found, bool includeInactive, bool firstOnly)
         {
-            if (!includeInactive && !activeInHierarchy) return false;
+            if (!includeInactive && !(firstOnly ? activeInHierarchy : activeSelf)) return false;
             foreach (var c in components)
                 if (c is T t) { found.Add(t); if (firstOnly) return true; }
             foreach (var child in transform.children.ToArray())

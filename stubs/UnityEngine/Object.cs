@@ -15,6 +15,7 @@ namespace UnityEngine
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => objectName;
         internal virtual void SetName(string value) => objectName = value ?? "";
+        public override string ToString() => name + " (" + GetType().FullName + ")";
 
         static bool Dead(Object o) => ReferenceEquals(o, null) || o.eDestroyed;
         public static bool operator ==(Object a, Object b) => Dead(a) || Dead(b) ? Dead(a) && Dead(b) : ReferenceEquals(a, b);
