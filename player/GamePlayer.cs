@@ -47,6 +47,9 @@ public static class GamePlayer
         string rest = string.Join(" ", args.Skip(1));
         try
         {
+            // As on the device, the game's code runs on the frame thread: service continuations come back at the next frame.
+            Firebase.FrameTaskScheduler.RunFrame(() =>
+            {
             switch (args[0])
             {
                 case "wait": EngineHost.Run(Num(args[1])); break;
@@ -69,6 +72,7 @@ public static class GamePlayer
                 case "quit": EngineHost.Quit(); break;
                 default: throw new ArgumentException("unknown command " + args[0]);
             }
+            });
         }
         catch (Exception e)
         {
