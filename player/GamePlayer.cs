@@ -1,5 +1,5 @@
 // The host's part of the Unity player: a fresh world with the scene builders, then commands (touches, waits,
-// inspector calls, the back key, a look at the screen, quit) carried out on it.
+// inspector calls, the back key, a look at the screen, leaving the app and coming back, quit) carried out on it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -69,6 +69,8 @@ public static class GamePlayer
                     EngineHost.Step();
                     break;
                 case "screen": output.Append(Screen()); break;
+                case "pause": EngineHost.Pause(true); break;
+                case "resume": EngineHost.Pause(false); break;
                 case "quit": EngineHost.Quit(); break;
                 default: throw new ArgumentException("unknown command " + args[0]);
             }

@@ -123,7 +123,8 @@ public partial class BattleManager
         }
         IsCurEnemyBoss = _growth == E_GrowthType.Boss;
         Enemy.SetInfo(_id, _growth, EnemyLevel, _hp);
-        PlayerSave.Instance.AddIllustration(_id);
+        // A gem is met by its size: the gallery keeps 130001-130003.
+        PlayerSave.Instance.AddIllustration(_id == 130000 ? _id + (int)CurGemType + 1 : _id);
 
         bool _bossFight = IsCurEnemyBoss && CurType == E_BattleType.MainLevel;
         BossClock.gameObject.SetActive(_bossFight);
@@ -193,6 +194,12 @@ public partial class BattleManager
     public void StartCrystalLevel()
     {
         Timing.RunCoroutine(_EnterInstance(E_BattleType.GemLevel, DataManager_Super.Instance.GetGameData<baseInstance>()[0].id).CancelWith(gameObject));
+    }
+
+    /// <summary>The recruitment stage of the partner whose stage form is open (the form's check button).</summary>
+    public void StartPartnerLevel()
+    {
+        Timing.RunCoroutine(_EnterInstance(E_BattleType.PartnerLevel, GameObject.Find("Msg_PartnerLevelUI").GetComponent<Msg_PartnerLevelUI>().GetPartnerInstanceID).CancelWith(gameObject));
     }
 
     /// <summary>The main-level enemy stays in the save (FightEnemy keeps it) for the way back.</summary>
@@ -328,7 +335,7 @@ public partial class BattleManager
 
     /// <summary>
     /// _idx is the shop row: 5 (skill 560006) holds the monsters' attacks for the skill's value in
-    /// seconds, 6 (skill 560007) takes the skill's value in seconds off the summon cooldowns.
+    /// seconds, 6 (skill 560007) ends the summon cooldowns (the controller's ClearAllCDStatus).
     /// </summary>
     public void StartShopBuff(int _idx)
     {
@@ -345,7 +352,7 @@ public partial class BattleManager
                 }).CancelWith(gameObject));
                 break;
             case 6:
-                SummonLaunchController.ReduceCDTime(-_skill.skill_value_id);
+                SummonLaunchController.ClearAllCDStatus();
                 break;
         }
     }
@@ -503,6 +510,7 @@ public partial class BattleManager
             if (_info.partnerInfo[i].isLock && PartnerList[i].CharacterInfo.BaseInfo.journey_id == _journeyId)
             {
                 _info.partnerInfo[i].isLock = _info.isPartnerLock[i] = false;
+                PlayerSave.Instance.AddIllustration(PartnerList[i].NpcInfo.id);
                 PartnerList[i].CharacterInfo.IsLock = false;
                 SideManager.Instance.GetMenu(1).GetComponent<SidePartner>().DoUpdateInfo(i);
                 UIGameManager.Instance.GetPartnerCutScene.PlayCutScene(_info.partnerInfo[i].id, PartnerList[i].NpcInfo.pic);
@@ -513,6 +521,7 @@ public partial class BattleManager
             if (_info.summonInfo[i].isLock && DataManager_Super.Instance.GetGameDataByID<baseCharacter>(_info.summonInfo[i].id).journey_id == _journeyId)
             {
                 _info.summonInfo[i].isLock = _info.isSummonLock[i] = false;
+                PlayerSave.Instance.AddIllustration(DataManager_Super.Instance.GetGameDataByID<baseCharacter>(_info.summonInfo[i].id).npc_id);
                 SummonLaunchController.UnlockSummon(i);
             }
         }
@@ -559,7 +568,8 @@ public partial class BattleManager
 
     /// <summary>
     /// The rows of the story table of the current language. At its end the journey completes, and
-    /// a story that forces a rebirth runs the credits, which reload the battle.
+    /// a story that forces a rebirth runs the credits, which reload the battle; the ending story opens the
+    /// end-of-story panel.
     /// </summary>
     private void ShowStory(int _storyId, int _eventId, bool _isReview)
     {
@@ -580,6 +590,10 @@ public partial class BattleManager
             {
                 GameObject.Find("CGPlayer_Panel").GetComponent<CreditPlayer>().StartCredits(1);
             }
+            if (!_isReview && isEnding)
+            {
+                UIManager.Instance.AppearForm(FormType.Msg_GameEnding, AppearType.OnlyAppear);
+            }
         };
 
         switch (MainInfo.Lang)
@@ -599,13 +613,12 @@ public partial class BattleManager
 
     #region Rebirth, studio
     /// <summary>
-    /// Talent points for a rebirth: rebirth_talent_point_per_level per hero level, per partner
+    /// Talent points for a rebirth, as the form's rows name them: one per hero level, per partner
     /// level and per summon level of the team, plus one per earlier rebirth.
     /// </summary>
     public int CalRebirthReward(UILabel _hero, UILabel _partner, UILabel _summon, UILabel _total, UILabel _bonus)
     {
         PlayerInfo _info = PlayerSave.Instance.Info;
-        float _rate = MainInfo.Instance.Parameter["rebirth_talent_point_per_level"];
         int _partnerLv = 0, _summonLv = 0;
         for (int i = 0; i < _info.partnerInfo.Count; i++)
         {
@@ -616,9 +629,9 @@ public partial class BattleManager
             _summonLv += _info.summonInfo[i].isLock ? 0 : _info.summonInfo[i].skillLv[0];
         }
 
-        int _heroPoint = Mathf.FloorToInt(_info.lv * _rate);
-        int _partnerPoint = Mathf.FloorToInt(_partnerLv * _rate);
-        int _summonPoint = Mathf.FloorToInt(_summonLv * _rate);
+        int _heroPoint = _info.lv;
+        int _partnerPoint = _partnerLv;
+        int _summonPoint = _summonLv;
         int _bonusPoint = _info.round - 1;
         int _totalPoint = _heroPoint + _partnerPoint + _summonPoint + _bonusPoint;
 

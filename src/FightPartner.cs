@@ -126,7 +126,7 @@ public class FightPartner : FightCharacter
 
         float _recoverTimeBuffValue = 1;
         // Recovery multiplier is 1 minus the buff; a 0.2 buff gives 0.8.
-        _recoverTimeBuffValue *= 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.PartnerRecoverTimeReduce);
+        _recoverTimeBuffValue *= 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.PartnerRecoverTimeReduce, false);
         curDeadCDBuff = _recoverTimeBuffValue;
 
         // This restored timer is not passed to SignTimerSave, unlike the one started in
@@ -294,7 +294,7 @@ public class FightPartner : FightCharacter
     {
         // Chance to ignore death, in percent: the buff fraction times 100 plus equipment slot 1.
         float _isRebirthPlus = 0;
-        _isRebirthPlus += BattleManager.Instance.Buff.GetPlusValue(E_SkillType.PartnerInvincible) * 100;
+        _isRebirthPlus += BattleManager.Instance.Buff.GetPlusValue(E_SkillType.PartnerInvincible, false) * 100;
         _isRebirthPlus += PlayerSave.Instance.PartnerEquipValue(Index, 1);
 
         if (UnityEngine.Random.Range(0f, 100f) < _isRebirthPlus)
@@ -317,7 +317,7 @@ public class FightPartner : FightCharacter
         float _resurrectionTime = MainInfo.Instance.Parameter["partner_resurrection_time"];
 
         float _recoverTimeBuffValue = 1;
-        _recoverTimeBuffValue *= 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.PartnerRecoverTimeReduce);
+        _recoverTimeBuffValue *= 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.PartnerRecoverTimeReduce, false);
         curDeadCDBuff = _recoverTimeBuffValue;
 
         _resurrectionTime *= _recoverTimeBuffValue;
@@ -381,7 +381,7 @@ public class FightPartner : FightCharacter
         }
 
         float _resurrectionTimeValue = FormulaUtility.PartnerResurrectDuration(PlayerSave.Instance.Info.partnerInfo[Index].lv);
-        float _recoverTimeBuffValue = 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.PartnerRecoverTimeReduce);
+        float _recoverTimeBuffValue = 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.PartnerRecoverTimeReduce, false);
         float _timeDif = _resurrectionTimeValue * (curDeadCDBuff - _recoverTimeBuffValue);
 
         curDeadCDBuff = _recoverTimeBuffValue;

@@ -228,6 +228,7 @@ public enum FormType
     Msg_CloudSave,
     Msg_Count,
     Msg_Credit,
+    Msg_GameEnding,
     Msg_GetAchieve,
     Msg_GoblinFoundUI,
     Msg_LoadingUI,

@@ -535,7 +535,7 @@ public class MainManager : MonoBehaviour
                         else if (_get.IsCompleted)
                         {
                             DataSnapshot _t = _get.Result;
-                            switch (_type)
+                            switch (_t.Value == null ? -1 : _type)
                             {
                                 case 0:
                                     long _goldValue = (long)_get.Result.Value;
@@ -546,7 +546,7 @@ public class MainManager : MonoBehaviour
                                     break;
                                 case 1:
                                     SuperBigNum _crystal = JsonUtility.FromJson<Kf_FirbseMnr.SimpNum>(_get.Result.GetRawJsonValue()).bigNum;
-                                    BattleManager.Instance.ExpCrystalController.RunCrystalAnim(5, _crystal);
+                                    BattleManager.Instance.ExpCrystalController.RunCrystalAnim(5, _crystal * 0.2f);
                                     Ev(string.Format(MainInfo.GetLang("msg_000049"), _crystal.ToString(2)));
                                     Cloud_SaveGameData(false);
                                     break;
@@ -858,8 +858,8 @@ public class MainManager : MonoBehaviour
                     break;
             }
 
-            var _check = _chkInternet.Find("Check").gameObject;
-            var _cancel = _chkInternet.Find("Cancel").gameObject;
+            var _check = _chkInternet.Find(_chkInternet.Find("LftTxtBg").gameObject.activeSelf ? "LftTxtBg" : "Check").gameObject;
+            var _cancel = _chkInternet.Find(_chkInternet.Find("RgtTxtBg").gameObject.activeSelf ? "RgtTxtBg" : "Cancel").gameObject;
 
             if (_cancel.activeSelf)
             {

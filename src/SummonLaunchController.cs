@@ -588,7 +588,7 @@ public class SummonLaunchController : MonoBehaviour
         // reduction buff. A nonzero value is a restored remainder and is used unscaled.
         float cdTime = _cdTime != 0f ? _cdTime : MainInfo.Instance.Parameter["summon_cooldown_duration"];
 
-        var tempBuff = 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.SummonCDTimeReduce);
+        var tempBuff = 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.SummonCDTimeReduce, false);
         // A reduction of 100% or more would give a zero or negative factor, so the factor falls
         // back to 1 and no reduction is applied.
         tempBuff = tempBuff > 0f ? tempBuff : 1f;
@@ -638,9 +638,9 @@ public class SummonLaunchController : MonoBehaviour
                     // Only the difference between the stored factor and the current one is taken
                     // off. For example, going from 0.9 to 0.8 with a 600 s base removes 60 s,
                     // rounded to whole seconds.
-                    var _value = CDBuffs[i] - (1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.SummonCDTimeReduce));
+                    var _value = CDBuffs[i] - (1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.SummonCDTimeReduce, false));
 
-                    CDBuffs[i] = 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.SummonCDTimeReduce);
+                    CDBuffs[i] = 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.SummonCDTimeReduce, false);
 
                     cdTime *= _value;
                 }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -17,7 +20,34 @@ public abstract class World
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
         Environment.SetEnvironmentVariable("GAME_SYSTEM_LANGUAGE", null);
+        FreshStatics();
         EngineHost.Reset();
+    }
+
+    static List<(FieldInfo field, object value)> statics;
+
+    /// <summary>
+    /// The game's static fields as a new process has them (the tests share one process): each value, string or
+    /// reference that starts out null goes back to its first value; objects made by an initializer are kept.
+    /// </summary>
+    static void FreshStatics()
+    {
+        if (statics == null)
+        {
+            statics = new List<(FieldInfo, object)>();
+            foreach (var type in typeof(MainManager).Assembly.GetTypes())
+            {
+                if (type.IsGenericTypeDefinition) continue;
+                RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsLiteral || f.IsInitOnly) continue;
+                    object v = f.GetValue(null);
+                    if (v == null || v is string || f.FieldType.IsValueType) statics.Add((f, v));
+                }
+            }
+        }
+        foreach (var (field, value) in statics) field.SetValue(null, value);
     }
 
     /// <summary>Carries out the player's commands in order; returns all they printed.</summary>

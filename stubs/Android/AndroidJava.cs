@@ -7,7 +7,11 @@ namespace UnityEngine
     {
         readonly string className;
 
-        public AndroidJavaObject(string className, params object[] args) => this.className = className;
+        public AndroidJavaObject(string className, params object[] args)
+        {
+            this.className = className;
+            if (args.Length > 0) Debug.Log("Android (none here): new " + className + "(" + string.Join(", ", args) + ")");
+        }
 
         public void Call(string methodName, params object[] args) => Debug.Log("Android (none here): " + className + "." + methodName);
 

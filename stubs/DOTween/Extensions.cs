@@ -81,7 +81,8 @@ namespace DG.Tweening
     {
         public static void Kill(this Tween t, bool complete = false)
         {
-            if (t.isKilled)
+            // A null tween is passed over, as DOTween does (with a warning).
+            if (t == null || t.isKilled)
                 return;
             if (complete)
                 t.Complete();

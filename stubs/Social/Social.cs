@@ -70,9 +70,12 @@ namespace UnityEngine.SocialPlatforms
 
         public void ShowLeaderboardUI() => Debug.Log("Social: leaderboards " + string.Join(", ", Scores.Select(s => s.Key + "=" + s.Value)));
 
+        /// <summary>A new run of the app: the player is signed out until it authenticates again; what was reported stays.</summary>
+        internal void SignOut() => user.authenticated = false;
+
         sealed class LocalUser : ILocalUser
         {
-            public bool authenticated { get; private set; }
+            public bool authenticated { get; internal set; }
             public string userName => "Local Player";
 
             public void Authenticate(Action<bool> callback)

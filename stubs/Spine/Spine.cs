@@ -1,5 +1,6 @@
 // Stand-in for spine-csharp (Spine): skeleton colour and skin, and an AnimationState without skeleton data,
-// in which every animation lasts 1 s (at TimeScale 1), raises one Event halfway and Complete at its end.
+// in which every animation lasts 1 s (at TimeScale 1), raises Complete at its end and, if it plays once (an action, not
+// an idle, move or death loop), one Event halfway.
 using System;
 using System.Collections.Generic;
 
@@ -117,7 +118,7 @@ namespace Spine
                     last = Math.Min(last, Duration);
                     now = Math.Min(now, Duration);
                 }
-                for (int n = Crossings(last, now, Duration / 2f); n > 0 && Event != null; n--)
+                for (int n = Crossings(last, now, Duration / 2f); n > 0 && Event != null && !entry.loop; n--)
                     Event(entry, new Spine.Event());
                 for (int n = Crossings(last, now, Duration); n > 0; n--)
                 {

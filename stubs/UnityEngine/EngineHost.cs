@@ -54,6 +54,7 @@ namespace UnityEngine
             Input.Clear();
             Resources.Clear();
             PlayerPrefs.Load();
+            (Social.Active as SocialPlatforms.Local)?.SignOut();
         }
 
         public static void RegisterScene(string name, Action build)
@@ -121,6 +122,12 @@ namespace UnityEngine
             foreach (var b in live) Call(b, "OnApplicationPause", true);
             foreach (var b in live) Call(b, "OnApplicationQuit", null);
             PlayerPrefs.Save();
+        }
+
+        // The app goes to the background (true), as when another app opens over it, or comes back (false).
+        public static void Pause(bool paused)
+        {
+            foreach (var b in behaviours.FindAll(b => !b.eDestroyed && b.eAwoken && b.eGo.activeInHierarchy)) Call(b, "OnApplicationPause", paused);
         }
 
         internal static void RequestQuit() => quitPending = QuitRequested = true;

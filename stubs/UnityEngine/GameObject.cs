@@ -108,15 +108,16 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var found = new List<T>();
-            Collect(found, includeInactive, false);
+            Collect(found, includeInactive, false, true);
             return found.ToArray();
         }
 
-        // Depth first, this object first. The single form wants an active object; the plural form skips the objects
-        // switched off below where it starts (the game refreshes the labels of its hidden forms through it).
-        bool Collect<T>(List<T> found, bool includeInactive, bool firstOnly)
+        // Depth first, this object first. The single form wants an active object; the plural form always searches the
+        // object it starts at and skips the objects switched off below it (the game refreshes the labels of its hidden
+        // forms, and reads the parts of its inactive copies, through it).
+        bool Collect<T>(List<T> found, bool includeInactive, bool firstOnly, bool start = false)
         {
-            if (!includeInactive && !(firstOnly ? activeInHierarchy : activeSelf)) return false;
+            if (!includeInactive && !start && !(firstOnly ? activeInHierarchy : activeSelf)) return false;
             foreach (var c in components)
                 if (c is T t) { found.Add(t); if (firstOnly) return true; }
             foreach (var child in transform.children.ToArray())
