@@ -15,16 +15,15 @@ public class BattleJobsTests : World
     static void Near(SuperBigNum expected, SuperBigNum actual) =>
         Assert.True(Math.Abs(actual / expected - 1f) < 1e-3f, actual + " instead of " + expected);
 
+    static int Kills => int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.MonsterKill).ToStringForever())
+        + int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.BossKill).ToStringForever());
+
     // Taps until the enemy falls and the next one is in place.
     static void TapUntilKill()
     {
-        for (int i = 0; i < 200; i++)
-        {
-            SuperBigNum before = Battle.Enemy.HP;
-            Run(Tap);
-            if (Battle.Enemy.HP >= before) return;
-        }
-        Assert.Fail("the enemy still stands");
+        int kills = Kills;
+        for (int i = 0; i < 200 && Kills == kills; i++) Run(Tap);
+        Assert.True(Kills > kills, "the enemy still stands");
     }
 
     // A partner that has joined (its recruitment is another job).
@@ -149,7 +148,7 @@ public class BattleJobsTests : World
         Unlock(0);
         MainInfo.Instance.Parameter["partner_boss_kill_chance"] = 1f;   // every swing of the boss kills
         Info.miles = 4.9f;
-        Info.lv = 20;
+        Info.lv = 14;       // a tap of 50 fells the 50 HP enemy; the tap's star (300) leaves the 348 HP boss standing
         TapUntilKill();
         Assert.True(BattleManager.IsCurEnemyBoss);
         Run("wait 11");
@@ -170,7 +169,7 @@ public class BattleJobsTests : World
         Unlock(0);
         MainInfo.Instance.Parameter["partner_boss_kill_chance"] = 1f;
         Info.miles = 4.9f;
-        Info.lv = 20;
+        Info.lv = 14;       // a tap of 50 fells the 50 HP enemy; the tap's star (300) leaves the 348 HP boss standing
         TapUntilKill();
         Run("wait 11");
         Assert.True(Info.partnerInfo[0].isDead);
@@ -299,7 +298,7 @@ public class BattleJobsTests : World
     public void J42_Every10KmTheSceneryChangesWithItsCutScene()
     {
         NewGameToBattle();
-        Info.lv = 100;
+        Info.lv = 30;       // a tap's star (1356) leaves the 1500 HP enemy after the boss standing
         Info.miles = 9.9f;
         TapUntilKill();
         TapUntilKill();

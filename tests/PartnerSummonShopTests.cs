@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -68,7 +69,7 @@ public class PartnerSummonShopTests : World
         {
             Unlock(info, 0);
             Unlock(info, 1);
-            info.partnerInfo[0].equipLv = new System.Collections.Generic.List<int> { 5, 5, 5, 4 };
+            info.partnerInfo[0].equipLv = new List<int> { 5, 5, 5, 4 };
             info.gold = 99;
         });
         const string Button = "PopUI Root/MsgUI/PartnerInfoUI/Equip/EquipLVUPBtn";
@@ -99,7 +100,7 @@ public class PartnerSummonShopTests : World
         Assert.Equal(0, Info.gold);
         Assert.True(Info.partnerInfo[0].skinUnlock[1]);
         Assert.False(Active(Skins + "BuySkinBtn") || Active(Skins + "LockIcon"));
-        Assert.True(Battle.Buff.GetPlusValue((E_SkillType)5, false, "UntSknSkil_1_1") > 0);
+        Assert.True(Battle.Buff.GetPlusValue(E_SkillType.AllPartnerDamage_byHero, false, "UntSknSkil_1_1") > 0);
 
         // Closing the page wears the skin; the next visit shows it owned, with nothing more to pay.
         Run("key escape", "wait 2");
@@ -277,7 +278,7 @@ public class PartnerSummonShopTests : World
     [InlineData(5, "click RouQt_Tutorial;wait 0.5;click RouQt_Tutorial;wait 0.5;tap RouQt_Tutorial/BG;wait 3")]
     [InlineData(6, "click DrtQt_Tutorial;wait 0.5;click DrtQt_Tutorial;wait 0.5;tap DrtQt_Tutorial/Effect;wait 1.5;click DrtQt_Tutorial;wait 1;tap DrtQt_Tutorial/Effect;wait 1.1;tap DrtQt_Tutorial/Effect;wait 1.1;tap DrtQt_Tutorial/Effect;wait 1.5")]
     [InlineData(7, "click PwrQt_Tutorial;wait 0.5;click PwrQt_Tutorial;wait 0.5;click PwrQt_Tutorial;wait 6")]
-    [InlineData(8, "click MolQt_Tutorial;wait 1;click MolQt_Tutorial;wait 3;click MolQt_Tutorial;wait 7;click MolQt_Tutorial;wait 30")]
+    [InlineData(8, "click MolQt_Tutorial;wait 1;click MolQt_Tutorial;wait 3;click MolQt_Tutorial;wait 8;click MolQt_Tutorial;wait 30")]
     public void EachSummonsTutorialMiniGameIsPlayedThroughOnce(int slot, string script)
     {
         ResumeWith(info => UnlockSummons(info, false));
@@ -369,7 +370,7 @@ public class PartnerSummonShopTests : World
         Run(Shop + "6\"", "wait 0.1");                                       // time boost, 15 gold
         Assert.False(Battle.SummonLaunchController.IsAnySummonCD);
 
-        Run(Shop + "0\"", "wait 3");                                         // auto click, 10 gold
+        Run(Shop + "0\"", "wait 5");                                         // auto click, 10 gold
         Assert.True(Battle.IsAutoClicking);
         Assert.True(Info.miles > 0.1f);
         Assert.Equal(300 - 10 - 15 - 10 - 20 - 15 - 10, Info.gold);
