@@ -150,8 +150,8 @@ public class FightPartner : FightCharacter
         AttackDelayTime = (1.0f / _secondPerLaunch) / 4f * 3f;
 
         float _attackSpeedPlus = 1;
-        _attackSpeedPlus -= BattleManager.Instance.Buff.GetPlusValue(E_SkillType.AllPartnerAttackSpeed);
-        _attackSpeedPlus -= BattleManager.Instance.Buff.GetPlusValue(E_SkillType.AllPartnerAttackSpeed_byGoblin);
+        _attackSpeedPlus -= BattleManager.Instance.Buff.GetPlusValue(E_SkillType.AllPartnerAttackSpeed, false);
+        _attackSpeedPlus -= BattleManager.Instance.Buff.GetPlusValue(E_SkillType.AllPartnerAttackSpeed_byGoblin, false);
         _attackSpeedPlus -= PlayerSave.Instance.PartnerEquipValue(Index, 3);
         AttackDelayTime *= _attackSpeedPlus;
 

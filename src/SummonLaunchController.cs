@@ -931,7 +931,7 @@ public class SummonLaunchController : MonoBehaviour
              // Bird multiplies the borrowed summon's own parameter by (1 + Bird's parameter). It
              // then always uses the C-rank duration.
              skill = SummonUpgradeSkills[300 + _rank][
-                PlayerSave.Instance.Info.summonInfo[_rank].skillLv[0]
+                PlayerSave.Instance.Info.summonInfo[_rank - 1].skillLv[0]
                 - 1];
 
             _value = skill.param * (_value + 1);
