@@ -140,12 +140,7 @@ public class CloudJobsTests : World
         NewGameToBattle();
         Assert.Contains("Msg_Credit/CreditsLabel: Credits", Settings("Obj5") + Run("screen"));
         Assert.Null(GamePlayer.Find("PopUI Root/MsgUI/Msg_Credit/EnterStudio"));
-        var log = new StringWriter();
-        TextWriter err = Console.Error;
-        Console.SetError(log);
-        try { Run("call Msg_Credit OpenUrl", "wait 2"); }
-        finally { Console.SetError(err); }
-        Assert.Contains("OpenURL: https://studio.example/", log.ToString());
+        Assert.Contains("OpenURL: https://studio.example/", Logged("call Msg_Credit OpenUrl", "wait 2"));
         Assert.Null(GamePlayer.Find("PopUI Root/MsgUI/Msg_Credit"));
     }
 

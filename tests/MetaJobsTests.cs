@@ -32,19 +32,6 @@ public class MetaJobsTests : World
         File.WriteAllText(file, prefs.ToString());
     }
 
-    // What the game logs while the commands run (the stand-ins report there).
-    static string Logged(params string[] commands)
-    {
-        var old = Console.Error;
-        var log = new StringWriter();
-        Console.SetError(log);
-        try { Run(commands); }
-        finally { Console.SetError(old); }
-        return log.ToString();
-    }
-
-    static bool Active(string path) => GamePlayer.Find(path) != null;
-
     // A new app process: the store connection the game keeps in statics starts again (tests share one process).
     static string NewGameWithStore()
     {

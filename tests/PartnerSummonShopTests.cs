@@ -37,8 +37,6 @@ public class PartnerSummonShopTests : World
 
     static string Label(string path) => GamePlayer.Find(path).GetComponent<UILabel>().text;
 
-    static bool Active(string path) => GamePlayer.Find(path) != null;
-
     /// <summary>The summon menu: its icon opens it, a press aims the pointer at a button, the release launches.</summary>
     static void Launch(int slot) => Run("call SummonLaunchController DoFormTrigger", "wait 0.5", "call SummonLaunchController DoPress",
         "press " + Summon + slot, "wait 0.1", "release " + Summon + slot, "wait 0.05", "call SummonLaunchController DoRelease", "wait 6");

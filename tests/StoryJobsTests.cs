@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -24,17 +23,6 @@ public class StoryJobsTests : World
     static string Setting(string button)
     {
         return Run("call UIManager AppearFormByClick SettingUI OnlyAppear", "wait 2", "call SettingUI CheckBtn " + button, "wait 2", "screen");
-    }
-
-    // What the game logs on the standard error while the commands run (OpenURL writes there).
-    static string Logged(params string[] commands)
-    {
-        var old = Console.Error;
-        var err = new StringWriter();
-        Console.SetError(err);
-        try { Run(commands); }
-        finally { Console.SetError(old); }
-        return err.ToString();
     }
 
     // J26

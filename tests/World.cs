@@ -58,6 +58,19 @@ public abstract class World
         return sb.ToString();
     }
 
+    /// <summary>Carries out the commands; returns what the game logged meanwhile (the stand-ins report there).</summary>
+    protected static string Logged(params string[] commands)
+    {
+        var old = Console.Error;
+        var log = new StringWriter();
+        Console.SetError(log);
+        try { Run(commands); }
+        finally { Console.SetError(old); }
+        return log.ToString();
+    }
+
+    protected static bool Active(string path) => GamePlayer.Find(path) != null;
+
     /// <summary>A first launch from the logo: guest sign-in, tap to start, the opening story played out; in battle.</summary>
     protected static string NewGameToBattle()
     {
