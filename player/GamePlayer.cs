@@ -96,8 +96,8 @@ public static class GamePlayer
         return sb.ToString();
     }
 
-    /// <summary>The active object at a path ("A/B/C" ends at C; "/A" starts at a root); null when there is none.</summary>
-    public static GameObject Find(string path)
+    /// <summary>The active object at a path ("A/B/C" ends at C; "/A" starts at a root) that matches; null when there is none.</summary>
+    public static GameObject Find(string path, Func<GameObject, bool> match = null)
     {
         string[] parts = path.Trim('/').Split('/');
         foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>())
@@ -105,7 +105,7 @@ public static class GamePlayer
             var p = t;
             int i = parts.Length - 1;
             for (; i >= 0 && p != null && p.name == parts[i]; i--) p = p.parent;
-            if (i < 0 && (!path.StartsWith("/") || p == null)) return t.gameObject;
+            if (i < 0 && (!path.StartsWith("/") || p == null) && (match == null || match(t.gameObject))) return t.gameObject;
         }
         return null;
     }
@@ -142,6 +142,9 @@ public static class GamePlayer
         return go;
     }
 
+    // What the physics engine reports a contact with: an active object at the path whose 2D colliders (if any) are on.
+    static GameObject Contact(string path) => Find(path, go => go.GetComponents<Collider2D>().All(c => c.enabled)) ?? throw new ArgumentException("no contact with " + path);
+
     // What an inspector-wired button does: the method on the active component of that type, arguments converted.
     static void Call(string typeName, string method, List<string> args)
     {
@@ -159,7 +162,8 @@ public static class GamePlayer
     static object Convert(string s, Type t)
     {
         if (t == typeof(GameObject)) return Target(s);
-        if (t == typeof(Transform)) return Target(s).transform;
+        if (t == typeof(Collision2D)) return new Collision2D { gameObject = Contact(s) };
+        if (typeof(Component).IsAssignableFrom(t)) return (typeof(Collider2D).IsAssignableFrom(t) ? Contact(s) : Target(s)).GetComponents<Component>().FirstOrDefault(t.IsInstanceOfType);
         if (t.IsEnum) return Enum.Parse(t, s, true);
         return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
     }

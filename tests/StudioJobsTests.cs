@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -146,6 +145,29 @@ public class StudioJobsTests : World
     }
 
     [Fact]
+    public void MiniGame03_EachLandingOnAStoneScores_AFallOntoDeadLimitEndsTheRound()
+    {
+        ToStudio();
+        PlayTalk();
+        int gold = Info.gold;
+        // The 3rd button opens MiniGame03. Five hops, each landing (the contact physics would report) on the stone made
+        // landable at the jump's peak.
+        Run("click OtherInputs/MiniGame_03_Input", "wait 1");
+        for (int i = 0; i < 5; i++)
+            Run("call MiniGame03 OnTouch", "wait 0.4", "call MiniGame03_Touch OnCollisionEnter2D MiniGame03/Play/Stone/Item", "wait 0.5");
+        // The stone stood on crumbles, but only the fall onto DeadLimit ends the round: 5 points, the first tier's 10 gold.
+        Run("wait 3.5");
+        Assert.Null(GamePlayer.Find("UI Root/MiniGame03/ResultObj"));
+        Run("call MiniGame03_Touch OnCollisionEnter2D MiniGame03/DeadLimit", "wait 5");
+        Assert.Equal("5", GamePlayer.Find("UI Root/MiniGame03/ScoreObj").GetComponent<UILabel>().text);
+        Assert.Equal("New Record!\nGet 10 Golds", GoldInfo("MiniGame03"));
+        Run("call MiniGame03 OnResultLeave", "wait 4");
+        Assert.Equal(gold + 10, Info.gold);
+        Assert.Equal(1, Info.valvatecGameReward[2].getRewardLv);
+        Assert.Equal(340300, Info.valvatecGameReward[2].id);
+    }
+
+    [Fact]
     public void EachGameButtonOpensItsGame_LeftOnlyBeforeTheFirstTap()
     {
         ToStudio();
@@ -169,12 +191,8 @@ public class StudioJobsTests : World
     {
         ToStudio();
         PlayTalk();
-        var log = new StringWriter();
-        TextWriter err = Console.Error;
-        Console.SetError(log);
-        try { Run(Enumerable.Range(1, 7).Select(i => "click OtherInputs/AD_0" + i + "_Input").ToArray()); }
-        finally { Console.SetError(err); }
-        for (int i = 1; i <= 7; i++) Assert.Contains("OpenURL: https://partner-0" + i + ".example/", log.ToString());
+        string log = Logged(Enumerable.Range(1, 7).Select(i => "click OtherInputs/AD_0" + i + "_Input").ToArray());
+        for (int i = 1; i <= 7; i++) Assert.Contains("OpenURL: https://partner-0" + i + ".example/", log);
 
         // A walker crosses in 3 s; a second one joins while the first walks; later ones reuse them.
         Transform walkers = GameObject.Find("SimpleObjs").transform;

@@ -27,10 +27,7 @@ namespace GoogleMobileAds.Api
         public double Amount { get; set; }
     }
 
-    public class AdFailedToLoadEventArgs : EventArgs
-    {
-        public string Message { get; set; }
-    }
+    public class AdFailedToLoadEventArgs : EventArgs { }
 
     public class RewardBasedVideoAd
     {

@@ -61,7 +61,7 @@ public class UITable : MonoBehaviour
 
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement { Horizontal, Vertical, Unrestricted }
+	public enum Movement { Horizontal, Vertical }
 
 	public delegate void OnDragNotification();
 
@@ -121,7 +121,6 @@ public class UIDragScrollView : MonoBehaviour
 	public UIScrollView scrollView
 	{
 		get { return mScroll != null ? mScroll : (mScroll = NGUITools.FindInParents<UIScrollView>(gameObject)); }
-		set { mScroll = value; }
 	}
 
 	private void OnPress(bool pressed)

@@ -8,20 +8,14 @@ public class UISpriteData
 {
 	public string name;
 	public int x, y, width, height;
-	public int borderLeft, borderRight, borderTop, borderBottom;
-	public int paddingLeft, paddingRight, paddingTop, paddingBottom;
 }
 
 public class UIAtlas : MonoBehaviour
 {
-	public enum Coordinates { Pixels, TexCoords }
+	public enum Coordinates { Pixels }
 
 	[Serializable]
-	public class Sprite
-	{
-		public string name;
-		public Rect outer, inner;
-	}
+	public class Sprite { }
 
 	[SerializeField]
 	protected List<UISpriteData> mSprites = new List<UISpriteData>();

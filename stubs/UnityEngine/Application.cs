@@ -102,15 +102,13 @@ namespace UnityEngine
         public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
     }
 
-    // There is no network: a request completes on the next frame with no error and an empty text.
+    // There is no network: a request completes on the next frame.
     public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly int frame = EngineHost.frameCount;
         public WWW(string url) { this.url = url; }
         public string url { get; }
         public bool isDone => EngineHost.frameCount > frame;
-        public string error => null;
-        public string text => "";
         public override bool keepWaiting => !isDone;
         public void Dispose() { }
     }

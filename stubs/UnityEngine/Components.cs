@@ -32,7 +32,7 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public Material sharedMaterial { get; set; }
-        public Material material { get => sharedMaterial ??= new Material(); set => sharedMaterial = value; }
+        public Material material { get => sharedMaterial ??= new Material(); }
     }
 
     public class MeshRenderer : Renderer { }
@@ -149,6 +149,6 @@ namespace UnityEngine
 
     public class Collision2D
     {
-        public GameObject gameObject { get; internal set; }
+        public GameObject gameObject { get; set; }
     }
 }

@@ -153,7 +153,6 @@ namespace UnityEngine
             while (loads.Count > 0)
             {
                 var op = loads[0];
-                op.held = 0.9f;
                 if (!op.allowSceneActivation) return;
                 loads.RemoveAt(0);
                 foreach (var go in objects.ToArray())

@@ -16,7 +16,6 @@ namespace UnityEngine
         internal bool keep;        // DontDestroyOnLoad
         internal bool active = true;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
 
         internal GameObject(string name, bool inWorld)
@@ -152,7 +151,6 @@ namespace UnityEngine
         public T GetComponent<T>() => eGo.GetComponent<T>();
         public T GetComponentInChildren<T>() => eGo.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => eGo.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => eGo.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Transform : Component

@@ -54,7 +54,6 @@ namespace UnityEngine
     public struct Vector4
     {
         public float x, y, z, w;
-        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
     }
 
     public struct Quaternion
@@ -92,7 +91,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Deg(ex), Deg(ey), Deg(ez));
             }
-            set { this = Euler(value); }
         }
         static float Deg(float rad) => Mathf.Repeat(rad * Mathf.Rad2Deg, 360f);
 

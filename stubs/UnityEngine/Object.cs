@@ -25,7 +25,6 @@ namespace UnityEngine
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 
         public static void Destroy(Object obj) => EngineHost.Destroy(obj);
-        public static void DestroyImmediate(Object obj) => EngineHost.DestroyNow(obj);
 
         // Keeps the object's root (and so the object) when a scene is loaded.
         public static void DontDestroyOnLoad(Object target)
@@ -38,7 +37,6 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type) => EngineHost.FindObjects(type).ToArray();
         public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
 
-        public static Object Instantiate(Object original) => Clone(original, null);
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Clone(original, t => { t.position = position; t.rotation = rotation; });

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         readonly byte[] data;
         internal TextAsset(byte[] data) { this.data = data; }
-        public byte[] bytes => data;
         public string text => new StreamReader(new MemoryStream(data), Encoding.UTF8, true).ReadToEnd();
     }
 

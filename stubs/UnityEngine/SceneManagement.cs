@@ -6,10 +6,8 @@ namespace UnityEngine
         internal bool done;
         internal int readyAfterFrame = -1;     // done once this frame has passed (ResourceRequest)
         internal string sceneName;
-        internal float held;                   // progress while a scene waits for activation
 
         public bool isDone => done || readyAfterFrame >= 0 && EngineHost.frameCount > readyAfterFrame;
-        public float progress => isDone ? 1f : held;
         public bool allowSceneActivation { get; set; } = true;
     }
 }
