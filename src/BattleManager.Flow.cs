@@ -67,7 +67,11 @@ public partial class BattleManager
             StartEventStory(E_StoryTiming.AfterBattle, _lastMiles);
         }
 
-        PlayerSave.Instance.AddMiles(0.1f);
+        // After the round's last event the miles stay (its boss comes back) until the ending.
+        if (!_milesLocked)
+        {
+            PlayerSave.Instance.AddMiles(0.1f);
+        }
         // A new km starts with its boss; the gem planned for it becomes the current one.
         if (StageIdx == 0)
         {
@@ -81,7 +85,7 @@ public partial class BattleManager
         MoveOn();
         ShowGoblins();
 
-        if (_bossDown && _lastMiles > 0 && _lastMiles % 10 == 0)
+        if (_bossDown && _lastMiles > 0 && _lastMiles % 10 == 0 && _info.miles > _lastMiles)
         {
             Timing.RunCoroutine(_ChangeScenery().CancelWith(gameObject));
         }
@@ -90,7 +94,10 @@ public partial class BattleManager
             MapRollerController.Roll(E_BattleType.MainLevel);
         }
 
-        StartEventStory(E_StoryTiming.BeforeBattle, _info.miles);
+        if (!CheckForceRebirth())
+        {
+            StartEventStory(E_StoryTiming.BeforeBattle, _info.miles);
+        }
     }
 
     private void SpawnMainEnemy()
@@ -552,6 +559,11 @@ public partial class BattleManager
         }
         int _km = (int)_miles;
         int _round = PlayerSave.Instance.Info.storyRound;
+        // A round's opening (its 0 km story) plays as MainInfo decides; in round 4 only after the ending.
+        if (_km == 0 && !MainInfo.Instance.CheckOpeningEvent(_round))
+        {
+            return;
+        }
         baseEvent _event = DataManager_Super.Instance.GetGameData<baseEvent>().Find(x =>
             x.story_round == _round && x.km == _km && x.timing == (int)_timing
             && !PlayerSave.Instance.ContainsFlag(DataManager_Super.Instance.GetGameDataByID<baseJourney>(x.id).story_id));
@@ -569,7 +581,8 @@ public partial class BattleManager
     /// <summary>
     /// The rows of the story table of the current language. At its end the journey completes, and
     /// a story that forces a rebirth runs the credits, which reload the battle; the ending story opens the
-    /// end-of-story panel.
+    /// end-of-story panel; a fake event's story leads into the studio. The round's last event locks
+    /// the miles as it starts, the ending unlocks them; a partner may leave the team.
     /// </summary>
     private void ShowStory(int _storyId, int _eventId, bool _isReview)
     {
@@ -579,20 +592,41 @@ public partial class BattleManager
         }
         isReview = _isReview;
         isEnding = MainInfo.Instance.IsStoryEnding(_storyId);
+        if (!_isReview && MainInfo.Instance.IsLockMiles(_storyId))
+        {
+            _milesLocked = true;
+        }
         Action _onComplete = () =>
         {
             isReview = false;
+            if (_isReview)
+            {
+                return;
+            }
+            if (MainInfo.Instance.IsUnlockMiles(_storyId))
+            {
+                _milesLocked = false;
+            }
+            int _leaving = MainInfo.Instance.IsPantnerLeave(_storyId);
+            if (_leaving >= 0)
+            {
+                PlayerSave.Instance.Info.partnerInfo[_leaving].isLeaveTeam = true;
+            }
             if (_eventId != 0)
             {
                 CompleteJourney(_eventId);
             }
-            if (!_isReview && MainInfo.Instance.IsForceRebirth(_storyId))
+            if (MainInfo.Instance.IsForceRebirth(_storyId))
             {
                 GameObject.Find("CGPlayer_Panel").GetComponent<CreditPlayer>().StartCredits(1);
             }
-            if (!_isReview && isEnding)
+            if (isEnding)
             {
                 UIManager.Instance.AppearForm(FormType.Msg_GameEnding, AppearType.OnlyAppear);
+            }
+            if (MainInfo.Instance.IsEnterQuanoRex(_storyId))
+            {
+                GotoquanoRex();
             }
         };
 
@@ -658,6 +692,22 @@ public partial class BattleManager
         MainManager.Instance.IsRebirth = true;
         UIManager.Instance.SceneLoading.SetBorder(true, true);
         MainManager.Instance.ChangeScene(E_Scene.Battle);
+    }
+
+    /// <summary>
+    /// Past the round's last km with its last journey done (e.g. a quit during the credits, or the
+    /// ending seen), the credits run and start the next round.
+    /// </summary>
+    private bool CheckForceRebirth()
+    {
+        int _round = PlayerSave.Instance.Info.storyRound;
+        if (!MainInfo.Instance.CheckForceRebirth(_round)
+            || !DataManager_Super.Instance.GetGameData<baseEvent>().Exists(x => x.story_round == _round && MainInfo.Instance.IsForceRebirthWithJour(x.id)))
+        {
+            return false;
+        }
+        GameObject.Find("CGPlayer_Panel").GetComponent<CreditPlayer>().StartCredits(1);
+        return true;
     }
 
     public void GotoquanoRex()

@@ -105,6 +105,8 @@ public partial class BattleManager : MonoBehaviour
     private int _instanceId;
     private float _autoClickLeft;
     private float _goblinStarFall;
+    /// <summary>The miles stop after the round's last event until the ending has played.</summary>
+    private bool _milesLocked;
     private string _pendingTip;
     private readonly object _tipLock = new object();
     #endregion
@@ -218,6 +220,19 @@ public partial class BattleManager : MonoBehaviour
 
         Hero.SetInfo(140000);
 
+        // Partner slot 2 leaves the team after round 1's last story and comes back at the studio's end.
+        for (int i = 0; i < _info.partnerInfo.Count; i++)
+        {
+            if (MainInfo.Instance.CheckPartnerLeave(i))
+            {
+                _info.partnerInfo[i].isLeaveTeam = true;
+            }
+            else if (MainInfo.Instance.CheckPartnerReturn(i))
+            {
+                _info.partnerInfo[i].isLeaveTeam = false;
+            }
+        }
+
         PartnerList = new List<FightPartner>();
         Transform _partners = GameObject.Find("Characters").transform.Find("Partners");
         for (int i = 0; i < _info.partnerInfo.Count; i++)
@@ -251,8 +266,16 @@ public partial class BattleManager : MonoBehaviour
         InitEnd = true;
         AllHerosIdle();
 
-        // A story due at the current distance (the opening one on a new round) starts now.
-        StartEventStory(E_StoryTiming.BeforeBattle, _info.miles);
+        // A story due at the current distance (the opening one on a new round) starts now; the
+        // miles stay locked after the round's last event until the ending; a round run past its
+        // last km with its last journey done (a quit during the credits) rolls the credits again.
+        List<baseJourney> _journeys = DataManager_Super.Instance.GetGameData<baseJourney>();
+        _milesLocked = _journeys.Exists(x => MainInfo.Instance.CheckLastEvent(x.story_id))
+            && !_journeys.Exists(x => MainInfo.Instance.IsUnlockMiles(x.story_id) && PlayerSave.Instance.ContainsFlag(x.story_id));
+        if (!CheckForceRebirth())
+        {
+            StartEventStory(E_StoryTiming.BeforeBattle, _info.miles);
+        }
     }
 
     private void Update()

@@ -1,0 +1,125 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The story rounds: each round's last km, its story and the credits into the next round with its opening, the
+/// rebirth from round 2, the ending of round 3, and the studio's way in and out (J33, J35, J36).
+/// </summary>
+public class StoryRoundsTests : World
+{
+    const string Tap = "click UI Root/SummonLaunchController/MainInput";
+    static PlayerInfo Info => PlayerSave.Instance.Info;
+
+    // A save as play leaves it at a round's last km: a first launch played into the battle, then the run at that km
+    // (the journeys before it done, a hero strong enough for its boss), written by the game's own save on quitting;
+    // then the next start from it.
+    static void StartFrom(int storyRound, float miles, int studioIdx = 0, int lv = 3000)
+    {
+        NewGameToBattle();
+        foreach (var e in DataManager_Super.Instance.GetGameData<baseEvent>().Where(e => e.story_round < storyRound || e.story_round == storyRound && e.km < miles))
+        {
+            PlayerSave.Instance.AddFlag(e.id);
+            PlayerSave.Instance.AddFlag(DataManager_Super.Instance.GetGameDataByID<baseJourney>(e.id).story_id);
+        }
+        Info.storyRound = Info.round = storyRound;
+        Info.miles = miles;
+        Info.lv = lv;
+        Info.enemyId = 0;
+        Info.lastquanoRexEventIdx = studioIdx;
+        Info.partnerInfo[2].isLeaveTeam = storyRound > 1 && studioIdx < 19;
+        Run("quit");
+        ResumeToBattle();
+        // The crystals earned while away, when a second passed, are collected first.
+        if (BattleManager.Instance.OfflineResourcesWaiting) Run("call UIGameManager GetOfflineResources", "wait 5");
+    }
+
+    // Taps the battle until the condition holds (a story's taps go to its own input).
+    static void TapUntil(Func<bool> done, int taps = 600)
+    {
+        for (int i = 0; i < taps && !done(); i++)
+            Run(StoryTalking ? "click UI Root/StoryController/StoryInput" : Tap, "wait 0.1");
+        Assert.True(done());
+    }
+
+    static bool StoryTalking => BattleManager.Instance != null && BattleManager.Instance.StoryController.IsTalking;
+
+    static string WaitFor(string scene, int seconds = 30)
+    {
+        string shown = "";
+        for (int i = 0; i < seconds && !shown.Contains("scene: " + scene); i++) shown += Run("wait 1");
+        Assert.Contains("scene: " + scene, shown);
+        return shown;
+    }
+
+    [Fact]
+    public void RoundOnesLastBossItsStoryAndTheCreditsStartRoundTwoWithItsOpeningWithoutPartnerTwo()
+    {
+        StartFrom(1, 499.9f);
+        TapUntil(() => StoryTalking && PlayerSave.Instance.Info.miles >= 500.1f);
+        Assert.Contains("This is where the road ends", GamePlayer.Screen());
+        TapUntil(() => !StoryTalking);
+        Assert.True(PlayerSave.Instance.ContainsFlag(330002));
+        Assert.True(Info.partnerInfo[2].isLeaveTeam);
+        WaitFor("MainBattle");
+        Assert.Equal(2, Info.storyRound);
+        Assert.Equal(0f, Info.miles);
+        Run("wait 3");
+        Assert.True(StoryTalking);
+        Assert.Contains("Here we go again!", GamePlayer.Screen());
+        TapUntil(() => !StoryTalking);
+        Assert.True(PlayerSave.Instance.ContainsFlag(310101));
+        Assert.True(Info.partnerInfo[2].isLeaveTeam);
+        Run("click UI Root/Side/Btn/Partner", "wait 1");
+        Assert.True(Active("Partner01") && !Active("Partner02"));
+    }
+
+    // J33
+    [Fact]
+    public void InRoundTwoAtLevel300TheRebirthFormRebirthsAndPartnerTwoStaysAway()
+    {
+        StartFrom(2, 120f, lv: 300);
+        int gold = Info.gold;
+        Run("call UIManager AppearFormByClick Msg_RebirthInfoUI OnlyAppear", "wait 2");
+        string shown = GamePlayer.Screen();
+        Assert.Contains("Msg_RebirthInfoUI/HeroGet_N: 300", shown);
+        Assert.Contains("Msg_RebirthInfoUI/TotalGet_N: 301", shown);      // one more for the rebirth before
+        Assert.Contains("scene: MainBattle", Run("call Msg_RebirthInfoUI CheckBtn", "wait 8"));
+        Assert.Equal(301, Info.talentPoint);
+        Assert.Equal((1, 0f, 3, 2), (Info.lv, Info.miles, Info.round, Info.storyRound));
+        Assert.Equal(gold, Info.gold);
+        Assert.True(Info.partnerInfo[2].isLeaveTeam);
+        Assert.False(StoryTalking);
+    }
+
+    [Fact]
+    public void RoundTwosLastBossLeadsToRoundThree()
+    {
+        StartFrom(2, 799.9f);
+        TapUntil(() => PlayerSave.Instance.ContainsFlag(310117));
+        WaitFor("MainBattle");
+        Assert.Equal(3, Info.storyRound);
+        Run("wait 3");
+        Assert.Contains("One more time!", GamePlayer.Screen());
+    }
+
+    // J36
+    [Fact]
+    public void RoundThreesLastEventStopsTheMilesUntilTheEndingWhichOpensTheEndOfStoryPanel()
+    {
+        StartFrom(3, 999.9f);
+        TapUntil(() => StoryTalking && Info.miles == 1000f);
+        Assert.Contains("The last road lies ahead.", GamePlayer.Screen());
+        TapUntil(() => PlayerSave.Instance.ContainsFlag(310215));
+        // The boss comes back at the same km, and its fall brings the ending.
+        TapUntil(() => BattleManager.Instance.isEnding && StoryTalking);
+        Assert.Equal(1000f, Info.miles);
+        Assert.Contains("Msg_GameEnding/Description: Thank you for playing!", Run("wait 10", "screen"));
+        Assert.Contains("OpenURL: https://www.facebook.com/", Logged("call Msg_GameEnding OpenUrl", "wait 2"));
+        // Past the last km the credits start round 4.
+        TapUntil(() => Info.miles > 1000f);
+        WaitFor("MainBattle");
+        Assert.Equal(4, Info.storyRound);
+    }
+}
