@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using GooglePlayGames;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -14,11 +13,13 @@ public class MetaJobsTests : World
 
     static PlayerInfo Info => PlayerSave.Instance.Info;
 
-    // Taps until the distance is reached (each kill is 0.1 km).
-    static void PlayTo(float miles)
+    // Taps until the distance is reached (each kill is 0.1 km); returns what the game logged meanwhile.
+    static string PlayTo(float miles)
     {
-        for (int i = 0; i < 400 && Info.miles < miles - 0.01f; i++) Run(Tap, "wait 0.1");
+        string log = "";
+        for (int i = 0; i < 400 && Info.miles < miles - 0.01f; i++) log += Logged(Tap, "wait 0.1");
         Assert.True(Info.miles >= miles - 0.01f);
+        return log;
     }
 
     // The clock moves on while the game is closed: the time it was closed at, as the game stored it, lies back.
@@ -320,21 +321,20 @@ public class MetaJobsTests : World
     [Fact]
     public void J25_ReachingAKilometreAndTheScoresAreReportedToThePlatform()
     {
-        var play = PlayGamesPlatform.Instance;
-        play.Achievements.Clear();
-        play.Scores.Clear();
-        play.Achievements["YOUR_ACHIEVEMENT_ID_1"] = 0;     // as the platform's console lists it
+        string platform = Path.Combine(DataDir, "Social.json");
+        File.WriteAllText(platform, "{ \"achievements\": { \"YOUR_ACHIEVEMENT_ID_1\": 0 } }");     // as the operator defines it in the console
         NewGameToBattle();
-        PlayTo(1f);
+        Assert.Contains("Social: achievement YOUR_ACHIEVEMENT_ID_1 progress 100", PlayTo(1f));
         Run("wait 1");
-        Assert.Equal(100, play.Achievements["YOUR_ACHIEVEMENT_ID_1"]);
-        Assert.Empty(play.Scores);      // a new player's scores wait for the next start
+        Assert.Null(JObject.Parse(File.ReadAllText(platform))["scores"]);      // a new player's scores wait for the next start
         long clicks = long.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.Click).ToStringForever());
         Run("quit");
         ResumeToBattle();
-        Assert.Equal(1, play.Scores["YOUR_LEADERBOARD_ID_1"]);
-        Assert.Equal(clicks, play.Scores["YOUR_LEADERBOARD_ID_2"]);
-        Assert.True(play.Scores["YOUR_LEADERBOARD_ID_3"] > 0);
+        var kept = JObject.Parse(File.ReadAllText(platform));
+        Assert.Equal(100, (double)kept["achievements"]["YOUR_ACHIEVEMENT_ID_1"]);
+        Assert.Equal(1, (long)kept["scores"]["YOUR_LEADERBOARD_ID_1"]);
+        Assert.Equal(clicks, (long)kept["scores"]["YOUR_LEADERBOARD_ID_2"]);
+        Assert.True((long)kept["scores"]["YOUR_LEADERBOARD_ID_3"] > 0);
     }
 
     // ---- J33 rebirth ----

@@ -1,7 +1,8 @@
-// Stand-in for Unity's Social API (UnityEngine.Social, UnityEngine.SocialPlatforms): a local user; achievements and scores kept in memory and logged.
+// Stand-in for Unity's Social API (UnityEngine.Social, UnityEngine.SocialPlatforms): a local user; achievements and scores kept in Social.json in Application.persistentDataPath and logged.
 using System;
-using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
@@ -37,24 +38,41 @@ namespace UnityEngine.SocialPlatforms
     {
         readonly LocalUser user = new LocalUser();
 
-        /// <summary>Kept for tests: achievement id to percent completed, leaderboard id to best score.</summary>
-        public readonly Dictionary<string, double> Achievements = new Dictionary<string, double>();
-        public readonly Dictionary<string, long> Scores = new Dictionary<string, long>();
-
         public ILocalUser localUser => user;
+
+        static string FilePath => Path.Combine(Application.persistentDataPath, "Social.json");
+
+        /// <summary>
+        /// The platform's side, read on every call: "achievements", those its console defines, id to percent completed
+        /// (an operator writes them in, at 0); "scores", leaderboard id to best score.
+        /// </summary>
+        static JObject Load() => File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject();
+
+        static void Save(JObject root)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            File.WriteAllText(FilePath, root.ToString());
+        }
+
+        static JObject Table(JObject root, string name) => (JObject)(root[name] ?? (root[name] = new JObject()));
 
         public void LoadAchievements(Action<IAchievement[]> callback)
         {
-            IAchievement[] list = Achievements.Select(a => (IAchievement)new Achievement { id = a.Key, percentCompleted = a.Value }).ToArray();
+            IAchievement[] list = Table(Load(), "achievements").Properties().Select(a => (IAchievement)new Achievement { id = a.Name, percentCompleted = (double)a.Value }).ToArray();
             EngineHost.Post(() => callback(list));
         }
 
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
-            bool ok = user.authenticated;
+            var root = Load();
+            var achievements = Table(root, "achievements");
+            bool ok = user.authenticated && achievements[achievementID] != null;
             if (ok)
-                Achievements[achievementID] = Math.Max(progress, Achievements.TryGetValue(achievementID, out var old) ? old : 0);
-            Debug.Log("Social: achievement " + achievementID + " progress " + progress + (ok ? "" : " refused (not signed in)"));
+            {
+                achievements[achievementID] = Math.Max(progress, (double)achievements[achievementID]);
+                Save(root);
+            }
+            Debug.Log("Social: achievement " + achievementID + " progress " + progress + (ok ? "" : user.authenticated ? " refused (not defined)" : " refused (not signed in)"));
             EngineHost.Post(() => callback?.Invoke(ok));
         }
 
@@ -62,12 +80,17 @@ namespace UnityEngine.SocialPlatforms
         {
             bool ok = user.authenticated;
             if (ok)
-                Scores[board] = Math.Max(score, Scores.TryGetValue(board, out var old) ? old : long.MinValue);
+            {
+                var root = Load();
+                var scores = Table(root, "scores");
+                scores[board] = Math.Max(score, (long?)scores[board] ?? long.MinValue);
+                Save(root);
+            }
             Debug.Log("Social: score " + score + " on " + board + (ok ? "" : " refused (not signed in)"));
             EngineHost.Post(() => callback?.Invoke(ok));
         }
 
-        public void ShowLeaderboardUI() => Debug.Log("Social: leaderboards " + string.Join(", ", Scores.Select(s => s.Key + "=" + s.Value)));
+        public void ShowLeaderboardUI() => Debug.Log("Social: leaderboards " + string.Join(", ", Table(Load(), "scores").Properties().Select(s => s.Name + "=" + s.Value)));
 
         /// <summary>A new run of the app: the player is signed out until it authenticates again; what was reported stays.</summary>
         internal void SignOut() => user.authenticated = false;
