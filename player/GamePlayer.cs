@@ -59,7 +59,9 @@ public static class GamePlayer
                 case "drag":
                     GameObject go = Touchable(string.Join(" ", args.Skip(1).Take(args.Count - 3)));
                     go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-                    go.SendMessage("OnDrag", new Vector2(Num(args[args.Count - 2]), Num(args[args.Count - 1])), SendMessageOptions.DontRequireReceiver);
+                    // As a finger sends it: one step a frame, the move spread over 10 frames.
+                    for (int i = 0; i < 10; i++, EngineHost.Step())
+                        go.SendMessage("OnDrag", new Vector2(Num(args[args.Count - 2]), Num(args[args.Count - 1])) * 0.1f, SendMessageOptions.DontRequireReceiver);
                     go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
                     break;
                 case "call": Call(args[1], args[2], args.Skip(3).ToList()); break;

@@ -10,13 +10,13 @@ public class StudioJobsTests : World
     static PlayerInfo Info => PlayerSave.Instance.Info;
 
     // A first launch to the battle, then into the studio through the battle's door; with an event index, the studio
-    // story already stands there (worker 1 shown, as its first event leaves it).
+    // story already stands there (its workers shown, as its first event leaves them).
     static string ToStudio(int eventIdx = 0, int storyRound = 1)
     {
         NewGameToBattle();
         Info.lastquanoRexEventIdx = eventIdx;
         Info.storyRound = storyRound;
-        if (eventIdx > 0) Info.lastbuhoStatus = new[] { 1 };
+        if (eventIdx > 0) Info.lastbuhoStatus = Workers;
         return Run("call BattleManager GotoquanoRex", "wait 5");
     }
 
@@ -36,6 +36,9 @@ public class StudioJobsTests : World
         Assert.True(done());
     }
 
+    // The workers the first event shows: those the events and the talks name.
+    static readonly int[] Workers = { 1, 2, 3, 4, 7, 8, 9 };
+
     static bool Lit(int eventId) => Studio.TimeNodes[eventId].LightInputSprite.color.a == 1f;
 
     static int Flag(int id) => Info.quanoRexFlag.Find(f => f.id == id)?.step ?? -1;
@@ -48,12 +51,13 @@ public class StudioJobsTests : World
         Assert.True(Studio.IsTalking);
         PlayTalk();
         Assert.Equal(1, Info.lastquanoRexEventIdx);
-        Assert.Equal(new[] { 1 }, Info.lastbuhoStatus);
+        Assert.Equal(Workers, Info.lastbuhoStatus);
         Assert.Equal(1, Flag(308001));
         Assert.True(Lit(308001) && !Lit(308002));
-        // A drag pans the camera (the finger to the left, the view to the right).
-        Run("drag UI Root/TouchUI -20 0", "wait 1");
-        Assert.True(Studio.CamTrans.position.x > 0f);
+        // A drag pans the camera (the finger to the left, the view to the right) and the hero walks after it.
+        Run("drag UI Root/TouchUI -40 0", "wait 1");
+        Assert.True(Studio.CamTrans.position.x > 5f);
+        Assert.True(Studio.HeroSK.transform.position.x > 1f);
         // Worker 1 holds the next event.
         Run("click valvatecWorkerInputs/valvatecWorker_01_Input", "wait 1");
         PlayTalk();
@@ -72,7 +76,7 @@ public class StudioJobsTests : World
         Run("quit");
         Assert.Contains("scene: Mainbuho2", GamePlayer.Boot() + Run("wait 5", "click UI Root/TapStart/TapInput", "wait 5"));
         Assert.Equal(2, Info.lastquanoRexEventIdx);
-        Assert.Equal(new[] { 1 }, Info.lastbuhoStatus);
+        Assert.Equal(Workers, Info.lastbuhoStatus);
         Assert.Equal(1, Flag(308002));
         Assert.True(Lit(308002) && !Studio.IsTalking);
         // The front door goes back to the battle after a short talk.
@@ -80,6 +84,19 @@ public class StudioJobsTests : World
         Assert.True(Studio.IsTalking);
         Assert.Contains("scene: MainBattle", PlayTalk() + Run("wait 3"));
         Assert.Equal((int)E_Scene.Battle, Info.lastSceneIdx);
+    }
+
+    [Fact]
+    public void J38_ASecondWorkerPlaysItsTalk()
+    {
+        ToStudio();
+        PlayTalk();
+        // Worker 2 holds no event: its own talk plays and is counted, the story stays.
+        Run("click valvatecWorkerInputs/valvatecWorker_02_Input", "wait 1");
+        Assert.Contains("Busy day at the studio.", GamePlayer.Screen());
+        PlayTalk();
+        Assert.Equal(1, Flag(309001));
+        Assert.Equal(1, Info.lastquanoRexEventIdx);
     }
 
     // One round of MiniGame02 (the studio's 4th game button): a tap every 0.35 s, then the fall ends it; the score shown.
