@@ -63,6 +63,7 @@ public static class GamePlayer
                     go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
                     break;
                 case "call": Call(args[1], args[2], args.Skip(3).ToList()); break;
+                case "contact": Contact(args.Skip(1).ToArray()); break;
                 case "key":
                     if (rest != "escape") throw new ArgumentException("only the escape key");
                     EngineHost.PressKey(KeyCode.Escape);
@@ -87,12 +88,15 @@ public static class GamePlayer
         return Flush();
     }
 
-    /// <summary>Each active label with text: its path and its text (the stand-in for the screen).</summary>
+    /// <summary>Each active label with text and sprite the game named: its path and its text or sprite (the stand-in for the screen).</summary>
     public static string Screen()
     {
         var sb = new StringBuilder();
-        foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>())
-            if (!string.IsNullOrEmpty(label.text)) sb.AppendLine(PathOf(label.transform) + ": " + label.text.Replace("\n", "\\n"));
+        foreach (var w in UnityEngine.Object.FindObjectsOfType<UIWidget>())
+        {
+            string shown = w is UILabel label ? label.text?.Replace("\n", "\\n") : w is UISprite sprite && !string.IsNullOrEmpty(sprite.spriteName) ? "sprite " + sprite.spriteName : null;
+            if (!string.IsNullOrEmpty(shown)) sb.AppendLine(PathOf(w.transform) + ": " + shown);
+        }
         return sb.ToString();
     }
 
@@ -145,14 +149,28 @@ public static class GamePlayer
     // What the physics engine reports a contact with: an active object at the path whose 2D colliders (if any) are on.
     static GameObject Contact(string path) => Find(path, go => go.GetComponents<Collider2D>().All(c => c.enabled)) ?? throw new ArgumentException("no contact with " + path);
 
-    // What an inspector-wired button does: the method on the active component of that type, arguments converted.
+    // A contact between two objects as the physics engine reports it: each gets the enter message of a trigger and of a
+    // collision with the other (a script answers the one its collider makes).
+    static void Contact(string[] paths)
+    {
+        if (paths.Length != 2) throw new ArgumentException("contact PATH OTHERPATH (\"quotes\" keep spaces)");
+        GameObject a = Contact(paths[0]), b = Contact(paths[1]);
+        foreach (var (go, other) in new[] { (a, b), (b, a) })
+        {
+            go.SendMessage("OnTriggerEnter2D", other.GetComponent<Collider2D>(), SendMessageOptions.DontRequireReceiver);
+            go.SendMessage("OnCollisionEnter2D", new Collision2D { gameObject = other }, SendMessageOptions.DontRequireReceiver);
+        }
+    }
+
+    // What an inspector-wired button does: a public method of the component's own (not MonoBehaviour's, such as Invoke
+    // or SendMessage) on the active component of that type, arguments converted.
     static void Call(string typeName, string method, List<string> args)
     {
         if (!Types.TryGetValue(typeName, out Type type)) throw new ArgumentException("no component type " + typeName);
-        var mi = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-            .FirstOrDefault(m => m.Name == method && !m.IsGenericMethodDefinition && m.GetParameters().Count(p => !p.IsOptional) <= args.Count && m.GetParameters().Length >= args.Count)
-            ?? throw new ArgumentException("no method " + typeName + "." + method + " with " + args.Count + " arguments");
-        object target = mi.IsStatic ? null : UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault() ?? throw new ArgumentException("no active " + typeName);
+        var mi = type.GetMethods(BindingFlags.Instance | BindingFlags.Public)
+            .FirstOrDefault(m => m.Name == method && !m.DeclaringType.IsAssignableFrom(typeof(MonoBehaviour)) && !m.IsGenericMethodDefinition && m.GetParameters().Count(p => !p.IsOptional) <= args.Count && m.GetParameters().Length >= args.Count)
+            ?? throw new ArgumentException("no public method " + typeName + "." + method + " with " + args.Count + " arguments");
+        object target = UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault() ?? throw new ArgumentException("no active " + typeName);
         var ps = mi.GetParameters();
         object[] values = ps.Select((p, i) => i < args.Count ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
         object result = mi.Invoke(target, values);
@@ -162,8 +180,7 @@ public static class GamePlayer
     static object Convert(string s, Type t)
     {
         if (t == typeof(GameObject)) return Target(s);
-        if (t == typeof(Collision2D)) return new Collision2D { gameObject = Contact(s) };
-        if (typeof(Component).IsAssignableFrom(t)) return (typeof(Collider2D).IsAssignableFrom(t) ? Contact(s) : Target(s)).GetComponents<Component>().FirstOrDefault(t.IsInstanceOfType);
+        if (typeof(Component).IsAssignableFrom(t)) return Target(s).GetComponents<Component>().FirstOrDefault(t.IsInstanceOfType);
         if (t.IsEnum) return Enum.Parse(t, s, true);
         return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
     }

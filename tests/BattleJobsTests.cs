@@ -5,7 +5,7 @@ using Xunit;
 
 public class BattleJobsTests : World
 {
-    const string Tap = "click UI Root/SummonLaunchController/MainInput";
+    const string Tap = "click UI Root/BattleInput";
 
     static PlayerInfo Info => PlayerSave.Instance.Info;
     static BattleManager Battle => BattleManager.Instance;
@@ -50,6 +50,17 @@ public class BattleJobsTests : World
         // A star falls on 5% of the taps.
         Assert.True(Same(lost, click) || Same(lost, click + star), lost + " lost");
         Assert.Contains("HitLabel(Clone)/label: " + click.ToString(1), GamePlayer.Screen());
+    }
+
+    [Fact]
+    public void AfterTheSummonButtonIsHeldAndReleasedTapsStillHitTheEnemy()
+    {
+        NewGameToBattle();
+        // The summon menu opens and closes its own input catcher; the battle's tap input is another.
+        Run("call SummonLaunchController DoFormOpen", "wait 1", "call SummonLaunchController DoFormClose", "wait 1");
+        SuperBigNum before = Battle.Enemy.HP;
+        Assert.DoesNotContain("error", Run(Tap));
+        Assert.False(Same(before, Battle.Enemy.HP));
     }
 
     [Fact]

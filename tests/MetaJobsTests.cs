@@ -10,7 +10,7 @@ using Xunit;
 /// their sharing, platform reports, rebirth and the rating prompt (J17-J25, J33, J34).</summary>
 public class MetaJobsTests : World
 {
-    const string Tap = "click UI Root/SummonLaunchController/MainInput";
+    const string Tap = "click UI Root/BattleInput";
 
     static PlayerInfo Info => PlayerSave.Instance.Info;
 
@@ -63,6 +63,17 @@ public class MetaJobsTests : World
         Run("call SideShop GoldItemBuy \"UI Root/Side/Menu/Shop/Gold3\"", "wait 6");
         Assert.Equal(gold, Info.gold);
         Assert.Contains("'OnPurchased' failed!! Product: 'com.valvatec.clickchronicles.3600gold', Issue: PaymentDeclined", GamePlayer.Screen());
+    }
+
+    [Fact]
+    public void TheStoresConfirmationsAreNoButtons_CallingThemIsRefused()
+    {
+        NewGameToBattle();
+        Run("click UI Root/Side/Btn/Shop", "wait 1", "call PresentEvent GoToMsgPage", "wait 2");
+        string said = Run("call SideShop ConfirmPerchase 1", "call Msg_Present ConfirmPerchase", "wait 6");
+        Assert.Equal(2, said.Split("error: no public method").Length - 1);
+        Assert.Equal(300, Info.gold);
+        Assert.All(Info.partnerInfo, p => Assert.False(p.skinUnlock[1]));
     }
 
     // ---- J18 present bundle ----

@@ -119,7 +119,7 @@ public class PartnerSummonShopTests : World
         Assert.Contains("The conditions are not met yet.", Run("click UI Root/Side/Btn/Partner", "wait 1", "call SidePartner PartnerWarBtn Partner00", "screen"));
         Assert.False(Active("PopUI Root/MsgUI/Msg_PartnerLevelUI"));
 
-        for (int n = 0; n < 300 && Info.miles < 1; n++) Run("click UI Root/SummonLaunchController/MainInput", "wait 0.1");
+        for (int n = 0; n < 300 && Info.miles < 1; n++) Run("click UI Root/BattleInput", "wait 0.1");
         Run("call SidePartner PartnerWarBtn Partner00", "wait 1.5");
         Assert.Equal("Aj the Partner", Label("PopUI Root/MsgUI/Msg_PartnerLevelUI/Name"));
         Assert.Equal("3", Label("PopUI Root/MsgUI/Msg_PartnerLevelUI/Limit1Num"));
@@ -129,7 +129,7 @@ public class PartnerSummonShopTests : World
         Assert.Equal(E_BattleType.PartnerLevel, Battle.CurType);
         Assert.Contains("A partner stage is already running.", Run("call SidePartner PartnerWarBtn Partner01", "screen"));
 
-        for (int n = 0; n < 300 && Battle.CurType == E_BattleType.PartnerLevel; n++) Run("click UI Root/SummonLaunchController/MainInput", "wait 0.1");
+        for (int n = 0; n < 300 && Battle.CurType == E_BattleType.PartnerLevel; n++) Run("click UI Root/BattleInput", "wait 0.1");
         Run("wait 6");
         Assert.Equal(E_BattleType.MainLevel, Battle.CurType);
         Assert.False(Info.partnerInfo[0].isLock);

@@ -9,7 +9,7 @@ using Xunit;
 public class StartJobsTests : World
 {
     const string Guest = "click UI Root/TapStart/NewPlayerPanel/Btn_Guest", PopupOk = "click UI Root/Msg_ChkInternet/LftTxtBg",
-        TapToStart = "click UI Root/TapStart/TapInput", MainInput = "click UI Root/SummonLaunchController/MainInput";
+        TapToStart = "click UI Root/TapStart/TapInput", MainInput = "click UI Root/BattleInput";
 
     static MainCache Cache => MainManager.Instance.MainCacheData;
 

@@ -16,7 +16,7 @@ public class StoryJobsTests : World
     {
         float miles = PlayerSave.Instance.Info.miles;
         for (int i = 0; i < 300 && PlayerSave.Instance.Info.miles == miles; i++)
-            Run("click UI Root/SummonLaunchController/MainInput", "wait 0.05");
+            Run("click UI Root/BattleInput", "wait 0.05");
     }
 
     // Opens the settings and taps one of their buttons (Obj1..Obj9), as the panel's buttons do.
@@ -68,7 +68,7 @@ public class StoryJobsTests : World
         Assert.Equal(310002, BattleManager.Instance.StoryController.CurStoryID);
         Assert.Null(Obj("MsgUI/SettingUI"));
         var before = BattleManager.Instance.Enemy.HP;
-        Run("click UI Root/SummonLaunchController/MainInput");
+        Run("click UI Root/BattleInput");
         Assert.Equal(before, BattleManager.Instance.Enemy.HP);                 // no fighting while talking
     }
 
@@ -157,7 +157,7 @@ public class StoryJobsTests : World
     {
         NewGameToBattle();
         Assert.Contains("Msg_TalkTomorrow/LabelArray_1: Tap monsters to attack.", Setting("Obj1"));
-        Run("call UIManager CloseForm", "wait 2", "click UI Root/SummonLaunchController/MainInput");
+        Run("call UIManager CloseForm", "wait 2", "click UI Root/BattleInput");
         Assert.Contains("Counts_1/EX_Num: 1", Setting("Obj2"));                  // the taps made
         Run("call UIManager CloseForm", "wait 2");
         Setting("Obj5");

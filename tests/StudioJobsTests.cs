@@ -99,16 +99,17 @@ public class StudioJobsTests : World
         ToStudio();
         PlayTalk();
         int gold = Info.gold;
-        // The 5th button opens MiniGame01; after its countdown, five right answers (hit a Valvatec, spare a Slime),
-        // then a wrong one: six monsters came, the score is 6.
+        // The 5th button opens MiniGame01; after its countdown, five right answers by the monster the screen shows (hit
+        // a Valvatec, spare a Slime), then a wrong one, marked No: six monsters came, the score is 6.
         Run("click OtherInputs/MiniGame_05_Input", "wait 4.5");
         for (int i = 0; i < 6; i++)
         {
-            bool valvatec = GamePlayer.Find("UI Root/MiniGame01/EX_Monster").GetComponent<UISprite>().spriteName.StartsWith("Valvatec");
-            Run("call MiniGame01 " + (valvatec != (i == 5) ? "HI" : "BYE"), "wait 2");
+            bool valvatec = Run("screen").Contains("MiniGame01/EX_Monster: sprite Valvatec");
+            Assert.Equal(i == 5, Run("call MiniGame01 " + (valvatec != (i == 5) ? "HI" : "BYE"), "screen").Contains("MiniGame01/OX: sprite No"));
+            Run("wait 2");
         }
         Run("wait 6");
-        Assert.Equal("6", GamePlayer.Find("UI Root/MiniGame01/ScoreObj").GetComponent<UILabel>().text);
+        Assert.Contains("MiniGame01/ScoreObj: 6", Run("screen"));
         Assert.Equal("New Record!\nGet 10 Golds", GoldInfo("MiniGame01"));
         Run("call MiniGame01 OnResultLeave", "wait 4");
         Assert.Equal(gold + 10, Info.gold);
@@ -154,17 +155,33 @@ public class StudioJobsTests : World
         // landable at the jump's peak.
         Run("click OtherInputs/MiniGame_03_Input", "wait 1");
         for (int i = 0; i < 5; i++)
-            Run("call MiniGame03 OnTouch", "wait 0.4", "call MiniGame03_Touch OnCollisionEnter2D MiniGame03/Play/Stone/Item", "wait 0.5");
+            Run("call MiniGame03 OnTouch", "wait 0.4", "contact MiniGame03/Touch MiniGame03/Play/Stone/Item", "wait 0.5");
         // The stone stood on crumbles, but only the fall onto DeadLimit ends the round: 5 points, the first tier's 10 gold.
         Run("wait 3.5");
         Assert.Null(GamePlayer.Find("UI Root/MiniGame03/ResultObj"));
-        Run("call MiniGame03_Touch OnCollisionEnter2D MiniGame03/DeadLimit", "wait 5");
+        Run("contact MiniGame03/Touch MiniGame03/DeadLimit", "wait 5");
         Assert.Equal("5", GamePlayer.Find("UI Root/MiniGame03/ScoreObj").GetComponent<UILabel>().text);
         Assert.Equal("New Record!\nGet 10 Golds", GoldInfo("MiniGame03"));
         Run("call MiniGame03 OnResultLeave", "wait 4");
         Assert.Equal(gold + 10, Info.gold);
         Assert.Equal(1, Info.valvatecGameReward[2].getRewardLv);
         Assert.Equal(340300, Info.valvatecGameReward[2].id);
+    }
+
+    [Fact]
+    public void MiniGames04And05_ARoundEndsWhenTheRunnerMeetsTheObstacle()
+    {
+        ToStudio();
+        PlayTalk();
+        // Button 2 opens MiniGame04 (a vine to dodge), button 1 MiniGame05 (a stone to jump): the contact ends the round.
+        foreach (var (n, game, obstacle) in new[] { (2, "MiniGame04", "EX_Vine"), (1, "MiniGame05", "EX_Stone") })
+        {
+            Run("click OtherInputs/MiniGame_0" + n + "_Input", "wait 1", "call " + game + " OnTouch", "wait 1");
+            Assert.Null(GamePlayer.Find("UI Root/" + game + "/ResultObj"));
+            Run("contact " + game + "/Touch " + game + "/" + obstacle, "wait 5");
+            Assert.NotNull(GamePlayer.Find("UI Root/" + game + "/ResultObj"));
+            Run("call " + game + " OnResultLeave", "wait 4");
+        }
     }
 
     [Fact]
