@@ -251,7 +251,23 @@ public partial class BattleManager : MonoBehaviour
         InitEnd = true;
         AllHerosIdle();
 
-        // A story due at the current distance (the opening one on a new round) starts now.
+        // The battle theme starts as at a story's end; with the music off it is the track that the setting resumes.
+        if (AudioManager.Instance.CheckContinue(true))
+        {
+            AudioManager.Instance.PlayBGM(eBGM.MainTheme, false);
+        }
+        else
+        {
+            AudioManager.Instance.CurBGM = eBGM.MainTheme;
+        }
+        // A story cut short by a quit comes back: this round's first journey whose km has passed
+        // and whose story isn't flagged. Else a story due at the current distance (the opening
+        // one on a new round) starts now.
+        for (int _km = 0; _km < _info.miles && !StoryController.IsTalking; _km++)
+        {
+            StartEventStory(E_StoryTiming.BeforeBattle, _km);
+            StartEventStory(E_StoryTiming.AfterBattle, _km);
+        }
         StartEventStory(E_StoryTiming.BeforeBattle, _info.miles);
     }
 

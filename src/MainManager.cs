@@ -208,7 +208,12 @@ public class MainManager : MonoBehaviour
         if (AudioManager.Instance.BGMPlayer.SEPlayer.clip)
             AudioManager.Instance.BGMPlayer.FadeInWithoutChange();
         else
-            AudioManager.Instance.PlayBGM(AudioManager.Instance.CurBGM);
+        {
+            // Nothing has played yet: the current track is asked for anew, so that it is loaded.
+            eBGM _bgm = AudioManager.Instance.CurBGM;
+            AudioManager.Instance.CurBGM = eBGM.None;
+            AudioManager.Instance.PlayBGM(_bgm);
+        }
     }
     public void MuteBGM()
     {

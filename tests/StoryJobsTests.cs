@@ -269,4 +269,38 @@ public class StoryJobsTests : World
         Assert.DoesNotContain("BubbleWidget", Run("wait 27", "screen"));      // when the next tip was due
         Assert.Null(GamePlayer.Find("/Tutu"));                                 // the rabbit is hidden
     }
+    // J26, J45
+    [Fact]
+    public void AStoryCutShortByQuittingPlaysAgainAtTheNextStart()
+    {
+        NewGameToBattle();
+        for (int i = 0; i < 150; i++) Run("click UI Root/SummonLaunchController/MainInput", "wait 0.2");
+        Assert.Contains("Hero: Time to get stronger!", Run("screen"));      // the 1 km story
+        Run("quit");
+
+        ResumeToBattle();
+        Assert.True(PlayerSave.Instance.Info.miles > 1f);
+        Assert.Contains("Hero: Time to get stronger!", Run("screen"));
+        Run(StoryInput, "wait 0.5", StoryInput, "wait 1");
+        Assert.True(Flagged(300002) && Flagged(310002));
+        Assert.All(PlayerSave.Instance.Info.summonInfo.Take(4), s => Assert.False(s.isLock));     // the summons its journey brings
+    }
+
+    // J1, J29
+    [Fact]
+    public void TheBattleStartsItsThemeAndWithMusicOffTheSettingResumesIt()
+    {
+        NewGameToBattle();
+        Run("quit");
+        ResumeToBattle();
+        Assert.Equal(eBGM.MainTheme, AudioManager.Instance.CurBGM);        // not the sign-in theme
+        Assert.Equal("BGM_MainTheme", AudioManager.Instance.BGMPlayer.SEPlayer.clip.name);
+
+        Run("call UIManager AppearFormByClick SettingUI OnlyAppear", "wait 2", "call SettingUI CheckMusic", "wait 1", "quit");
+        ResumeToBattle();
+        Assert.False(AudioManager.Instance.BGMPlayer.SEPlayer.isPlaying);
+        Run("call UIManager AppearFormByClick SettingUI OnlyAppear", "wait 2", "call SettingUI CheckMusic", "wait 1");
+        Assert.True(AudioManager.Instance.BGMPlayer.SEPlayer.isPlaying);
+        Assert.Equal("BGM_MainTheme", AudioManager.Instance.BGMPlayer.SEPlayer.clip.name);
+    }
 }
