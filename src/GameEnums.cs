@@ -93,7 +93,7 @@ public enum AchieveEnum
     StopWatch = 13,
     Rating = 14,
     Miles = 15,
-    Distance = 16,
+    Distance = FarestMiles,
     BecomeDeveloper = 17
 }
 

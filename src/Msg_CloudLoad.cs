@@ -141,8 +141,7 @@ public class Msg_CloudLoad : BaseForm
 			SubDescription_1.text = playerInfo.round.ToString();
 			SubDescription_2.text = playerInfo.gold.ToString();
 			SubDescription_3.text = playerInfo.talentPoint.ToString();
-			// Shows current miles over the value of achievement slot 16.
-			SubDescription_4.text = $"{playerInfo.miles} / {playerInfo.achieve[16].val.ToDODOLODODODOLODODODOLODODADADAString()} km";
+			SubDescription_4.text = $"{playerInfo.miles} / {playerInfo.achieve[(int)AchieveEnum.Distance].val.ToDODOLODODODOLODODODOLODODADADAString()} km";
 		}
 	}
 

@@ -51,9 +51,13 @@ public class CloudJobsTests : World
         SignedInToBattle();
         var cloud = (PlayerInfo)valvatecCryptography.BinaryToObject(valvatecCryptography.ObjectToBinary(PlayerSave.Instance.Info));
         cloud.gold = 4321;
+        cloud.miles = 2.3f;
+        cloud.achieve[(int)AchieveEnum.FarestMiles].val = new SuperBigNum(3f, 0);      // as AddMiles feeds it
         WriteDatabase("{\"Save041\":{\"local-player@localhost\":\"" + valvatecCryptography.ObjectToBinary(cloud) + "\"}}");
         string shown = Settings("Obj9") + Run("wait 3", "screen");
         Assert.Contains("Msg_CloudLoad/SubDescription (2): 4321", shown);
+        Assert.Contains("Msg_CloudLoad/SubDescription (4): 2.3 / 3 km", shown);
+        Assert.Contains("Msg_CloudLoad/Description (3): Talent points:", shown);
         Assert.Equal(300, PlayerSave.Instance.Info.gold);
         shown = Run("call Msg_CloudLoad Comfirm", "wait 5", "screen");
         Assert.Contains("scene: MainBattle", shown);

@@ -346,7 +346,7 @@ public class PartnerSummonShopTests : World
     {
         ResumeWith(info => UnlockSummons(info, true));
         Run("click UI Root/Side/Btn/Shop", "wait 1", Shop + "2\"", "wait 3");      // crystal rain, 10 gold
-        Assert.True(Info.Exp > SuperBigNum.Zero);
+        Assert.Equal(Label("UI Root/Side/Menu/Shop/Skill02/Doc"), "Get " + Info.Exp + " crystals.");     // as described
 
         var kills = PlayerSave.Instance.GetAchieveValue(AchieveEnum.WeakPointKill);
         Run(Shop + "4\"", "wait 0.1");                                       // weak spot, 15 gold
