@@ -266,16 +266,33 @@ public partial class BattleManager : MonoBehaviour
         InitEnd = true;
         AllHerosIdle();
 
-        // A story due at the current distance (the opening one on a new round) starts now; the
-        // miles stay locked after the round's last event until the ending; a round run past its
-        // last km with its last journey done (a quit during the credits) rolls the credits again.
+        // The battle theme starts as at a story's end; with the music off it is the track that the setting resumes.
+        if (AudioManager.Instance.CheckContinue(true))
+        {
+            AudioManager.Instance.PlayBGM(eBGM.MainTheme, false);
+        }
+        else
+        {
+            AudioManager.Instance.CurBGM = eBGM.MainTheme;
+        }
+        // The miles stay locked after the round's last event until the ending; a round run past
+        // its last km with its last journey done (a quit during the credits) rolls the credits again.
         List<baseJourney> _journeys = DataManager_Super.Instance.GetGameData<baseJourney>();
         _milesLocked = _journeys.Exists(x => MainInfo.Instance.CheckLastEvent(x.story_id))
             && !_journeys.Exists(x => MainInfo.Instance.IsUnlockMiles(x.story_id) && PlayerSave.Instance.ContainsFlag(x.story_id));
-        if (!CheckForceRebirth())
+        if (CheckForceRebirth())
         {
-            StartEventStory(E_StoryTiming.BeforeBattle, _info.miles);
+            yield break;
         }
+        // A story cut short by a quit comes back: this round's first journey whose km has passed
+        // and whose story isn't flagged. Else a story due at the current distance (the opening
+        // one on a new round) starts now.
+        for (int _km = 0; _km < _info.miles && !StoryController.IsTalking; _km++)
+        {
+            StartEventStory(E_StoryTiming.BeforeBattle, _km);
+            StartEventStory(E_StoryTiming.AfterBattle, _km);
+        }
+        StartEventStory(E_StoryTiming.BeforeBattle, _info.miles);
     }
 
     private void Update()
