@@ -274,7 +274,7 @@ public class StoryJobsTests : World
     public void AStoryCutShortByQuittingPlaysAgainAtTheNextStart()
     {
         NewGameToBattle();
-        for (int i = 0; i < 150; i++) Run("click UI Root/SummonLaunchController/MainInput", "wait 0.2");
+        for (int i = 0; i < 150; i++) Run("click UI Root/BattleInput", "wait 0.2");
         Assert.Contains("Hero: Time to get stronger!", Run("screen"));      // the 1 km story
         Run("quit");
 

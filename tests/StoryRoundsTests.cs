@@ -9,7 +9,7 @@ using Xunit;
 /// </summary>
 public class StoryRoundsTests : World
 {
-    const string Tap = "click UI Root/SummonLaunchController/MainInput";
+    const string Tap = "click UI Root/BattleInput";
     static PlayerInfo Info => PlayerSave.Instance.Info;
 
     // A save as play leaves it at a round's last km: a first launch played into the battle, then the run at that km
