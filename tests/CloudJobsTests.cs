@@ -151,8 +151,7 @@ public class CloudJobsTests : World
     [Fact]
     public void FromStoryRoundFourTheCreditsLeadIntoTheStudio()
     {
-        NewGameToBattle();
-        PlayerSave.Instance.Info.storyRound = 4;
+        StartFrom(4, 10f);
         Settings("Obj5");
         Assert.NotNull(GamePlayer.Find("PopUI Root/MsgUI/Msg_Credit/EnterStudio"));
         Run("call Msg_Credit OnValvatecInput", "wait 1");
@@ -163,15 +162,4 @@ public class CloudJobsTests : World
         Assert.Contains("scene: Mainbuho2", Run("call Msg_Credit CheckEnterStudio \"PopUI Root/MsgUI/Msg_Credit/Msg_EnterStudio/CheckBtn\"", "wait 4"));
     }
 
-    [Fact]
-    public void TheEndCreditsStartTheNextRoundBackInBattle()
-    {
-        NewGameToBattle();
-        Run("call CreditPlayer StartCredits 1", "wait 3");
-        Assert.True(BattleManager.IsPauseFight);
-        Assert.Equal(eBGM.NormalCredits, AudioManager.Instance.CurBGM);
-        Assert.Contains("scene: MainBattle", Run("wait 6"));
-        Assert.Equal(2, PlayerSave.Instance.Info.round);
-        Assert.Equal(2, PlayerSave.Instance.Info.storyRound);
-    }
 }

@@ -351,32 +351,6 @@ public class MetaJobsTests : World
     // ---- J33 rebirth ----
 
     [Fact]
-    public void J33_RebirthPaysTheShownTalentPointsResetsTheRunAndKeepsGoldAndEquipment()
-    {
-        NewGameToBattle();
-        Info.storyRound = 2;
-        Info.lv = 300;
-        Info.partnerInfo[0].equipLv[1] = 3;
-        Info.partnerInfo[0].skinUnlock[1] = true;
-        PlayTo(0.3f);
-        int gold = Info.gold;
-        Run("call UIManager AppearFormByClick Msg_RebirthInfoUI OnlyAppear", "wait 2");
-        string shown = GamePlayer.Screen();
-        Assert.Contains("Msg_RebirthInfoUI/HeroGet_N: 300", shown);
-        Assert.Contains("Msg_RebirthInfoUI/TotalGet_N: 300", shown);
-        Run("call Msg_RebirthInfoUI CheckBtn", "wait 8");
-        Assert.Contains("TalentPoint/Money: 300", GamePlayer.Screen());
-        Assert.Equal(300, Info.talentPoint);
-        Assert.Equal(1, Info.lv);
-        Assert.Equal(0f, Info.miles);
-        Assert.Equal(2, Info.round);
-        Assert.Equal(gold, Info.gold);
-        Assert.Equal(3, Info.partnerInfo[0].equipLv[1]);
-        Assert.True(Info.partnerInfo[0].skinUnlock[1]);
-        Assert.Equal(0, MainManager.Instance.MainCacheData.GetInt("RebirthTalentPoint"));
-    }
-
-    [Fact]
     public void RebirthIsOfferedOnlyFromTheSecondStoryRoundAtHeroLevel300()
     {
         NewGameToBattle();

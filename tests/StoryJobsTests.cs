@@ -185,19 +185,6 @@ public class StoryJobsTests : World
         Assert.Null(Obj("MsgUI/SettingUI/Login"));                          // a signed-in player has no login button
     }
 
-    // J36
-    [Fact]
-    public void TheEndingStoryOpensTheEndOfStoryPanel()
-    {
-        NewGameToBattle();
-        Run("call BattleManager StartStory 310217", "wait 3");
-        Assert.True(BattleManager.Instance.isEnding && BattleManager.Instance.StoryController.IsTalking);
-        Assert.Contains("Msg_GameEnding/Description: Thank you for playing!", Run("wait 10", "screen"));
-        Assert.True(Obj("Msg_GameEnding/ExitBtn").activeSelf);
-        Assert.Contains("OpenURL: https://www.facebook.com/", Logged("call Msg_GameEnding OpenUrl", "wait 2"));
-        Assert.False(UIManager.Instance.FormShowing(FormType.Msg_GameEnding));
-    }
-
     // J37
     [Fact]
     public void TheTutorialUnlocksTheHeroMenuStepByStepAndSavesIt()

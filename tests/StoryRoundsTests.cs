@@ -5,53 +5,11 @@ using Xunit;
 
 /// <summary>
 /// The story rounds: each round's last km, its story and the credits into the next round with its opening, the
-/// rebirth from round 2, the ending of round 3, and the studio's way in and out (J33, J35, J36).
+/// rebirth from round 2, and the ending of round 3 (J33, J36). The studio's way in and out: StudioJobsTests.
 /// </summary>
 public class StoryRoundsTests : World
 {
-    const string Tap = "click UI Root/BattleInput";
     static PlayerInfo Info => PlayerSave.Instance.Info;
-
-    // A save as play leaves it at a round's last km: a first launch played into the battle, then the run at that km
-    // (the journeys before it done, a hero strong enough for its boss), written by the game's own save on quitting;
-    // then the next start from it.
-    static void StartFrom(int storyRound, float miles, int studioIdx = 0, int lv = 3000)
-    {
-        NewGameToBattle();
-        foreach (var e in DataManager_Super.Instance.GetGameData<baseEvent>().Where(e => e.story_round < storyRound || e.story_round == storyRound && e.km < miles))
-        {
-            PlayerSave.Instance.AddFlag(e.id);
-            PlayerSave.Instance.AddFlag(DataManager_Super.Instance.GetGameDataByID<baseJourney>(e.id).story_id);
-        }
-        Info.storyRound = Info.round = storyRound;
-        Info.miles = miles;
-        Info.lv = lv;
-        Info.enemyId = 0;
-        Info.lastquanoRexEventIdx = studioIdx;
-        Info.partnerInfo[2].isLeaveTeam = storyRound > 1 && studioIdx < 19;
-        Run("quit");
-        ResumeToBattle();
-        // The crystals earned while away, when a second passed, are collected first.
-        if (BattleManager.Instance.OfflineResourcesWaiting) Run("call UIGameManager GetOfflineResources", "wait 5");
-    }
-
-    // Taps the battle until the condition holds (a story's taps go to its own input).
-    static void TapUntil(Func<bool> done, int taps = 600)
-    {
-        for (int i = 0; i < taps && !done(); i++)
-            Run(StoryTalking ? "click UI Root/StoryController/StoryInput" : Tap, "wait 0.1");
-        Assert.True(done());
-    }
-
-    static bool StoryTalking => BattleManager.Instance != null && BattleManager.Instance.StoryController.IsTalking;
-
-    static string WaitFor(string scene, int seconds = 30)
-    {
-        string shown = "";
-        for (int i = 0; i < seconds && !shown.Contains("scene: " + scene); i++) shown += Run("wait 1");
-        Assert.Contains("scene: " + scene, shown);
-        return shown;
-    }
 
     [Fact]
     public void RoundOnesLastBossItsStoryAndTheCreditsStartRoundTwoWithItsOpeningWithoutPartnerTwo()
@@ -116,6 +74,7 @@ public class StoryRoundsTests : World
         TapUntil(() => BattleManager.Instance.isEnding && StoryTalking);
         Assert.Equal(1000f, Info.miles);
         Assert.Contains("Msg_GameEnding/Description: Thank you for playing!", Run("wait 10", "screen"));
+        Assert.True(Active("Msg_GameEnding/ExitBtn"));
         Assert.Contains("OpenURL: https://www.facebook.com/", Logged("call Msg_GameEnding OpenUrl", "wait 2"));
         // Past the last km the credits start round 4.
         TapUntil(() => Info.miles > 1000f);

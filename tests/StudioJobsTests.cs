@@ -9,15 +9,21 @@ public class StudioJobsTests : World
     static quanoRexManager Studio => quanoRexManager.Instance;
     static PlayerInfo Info => PlayerSave.Instance.Info;
 
-    // A first launch to the battle, then into the studio through the battle's door; with an event index, the studio
-    // story already stands there (its workers shown, as its first event leaves them).
-    static string ToStudio(int eventIdx = 0, int storyRound = 1)
+    // A run at the studio's fake event of its round, saved and started again (World.StartFrom), its story played: in
+    // the studio. With an event index, the studio story already stands there; from round 4 the credits' entrance leads in.
+    static string ToStudio(int eventIdx = 0, int storyRound = 2)
     {
-        NewGameToBattle();
-        Info.lastquanoRexEventIdx = eventIdx;
-        Info.storyRound = storyRound;
-        if (eventIdx > 0) Info.lastbuhoStatus = Workers;
-        return Run("call BattleManager GotoquanoRex", "wait 5");
+        StartFrom(storyRound, 776.9f, eventIdx);
+        if (storyRound >= 4) return EnterFromTheCredits();
+        TapUntil(() => StoryTalking);
+        TapUntil(() => !StoryTalking);
+        return WaitFor("Mainbuho2");
+    }
+
+    static string EnterFromTheCredits()
+    {
+        return Run("call UIManager AppearFormByClick SettingUI OnlyAppear", "wait 2", "call SettingUI CheckBtn Obj5", "wait 2", "call Msg_Credit OnValvatecInput", "wait 1",
+            "call Msg_Credit CheckEnterStudio \"PopUI Root/MsgUI/Msg_Credit/Msg_EnterStudio/CheckBtn\"", "wait 5");
     }
 
     // Taps through the running studio talk until it is over; returns what was printed meanwhile.
@@ -243,7 +249,7 @@ public class StudioJobsTests : World
     [Fact]
     public void J41_TheEndingRollsTheCreditsAsksForADonationAndStartsTheNextRound()
     {
-        ToStudio(eventIdx: 19);
+        ToStudio(eventIdx: 19, storyRound: 3);
         WaitUntil(() => AudioManager.Instance.CurBGM == eBGM.StudioCredits, 150);
         WaitUntil(() => GamePlayer.Find("EndingPerformance/PartTwo/FakedDonation/Yes"), 120);
         int gold = Info.gold;
@@ -257,8 +263,10 @@ public class StudioJobsTests : World
         for (int i = 0; i < 60 && !shown.Contains("scene: MainBattle"); i++)
             shown += Run(GamePlayer.Find("PartThree/TalkInput") ? "click PartThree/TalkInput" : "", "wait 1");
         Assert.Contains("scene: MainBattle", shown);
-        Assert.Equal(2, Info.round);
-        Assert.Equal(2, Info.storyRound);
+        Assert.Equal((4, 4), (Info.round, Info.storyRound));
+        // Partner slot 2 is back, and the credits now lead into the studio (J35).
+        Assert.False(Info.partnerInfo[2].isLeaveTeam);
+        Assert.Contains("scene: Mainbuho2", Run("wait 3") + EnterFromTheCredits());
     }
 
     [Fact]
@@ -268,7 +276,7 @@ public class StudioJobsTests : World
         Assert.True(Studio.CamDragEnabled && !Studio.IsTalking);
         // At the story's end the front door leaves without its talk.
         Assert.Contains("scene: MainBattle", Run("click OtherInputs/Door_01_Input", "wait 3"));
-        Run("call BattleManager GotoquanoRex", "wait 5");
+        Assert.Contains("scene: Mainbuho2", EnterFromTheCredits());
         Run("click OtherInputs/Computer_01_Input", "wait 2");
         Assert.Contains("Watch the ending again?", GamePlayer.Screen());
         PlayTalk();
@@ -312,11 +320,13 @@ public class StudioJobsTests : World
         PlayTalk();
         Assert.Equal(5, Info.lastquanoRexEventIdx);
 
-        // Event 10 wants the computer: a door only changes floor.
-        Info.lastquanoRexEventIdx = 9;
-        Run("click OtherInputs/Door_01_Input", "wait 1");
-        Assert.Contains("scene: MainBattle", PlayTalk() + Run("wait 3"));
-        Run("call BattleManager GotoquanoRex", "wait 5");
+        // Events 6 to 9 are worker 1's; event 10 wants the computer: a door only changes floor.
+        for (int i = 0; i < 4; i++)
+        {
+            Run("click valvatecWorkerInputs/valvatecWorker_01_Input", "wait 1");
+            PlayTalk();
+        }
+        Assert.Equal(9, Info.lastquanoRexEventIdx);
         Run("click OtherInputs/Door_02_Input", "wait 10");
         Assert.Equal(9, Info.lastquanoRexEventIdx);
         Run("click OtherInputs/Computer_01_Input", "wait 1");

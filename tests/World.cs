@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Reflection;
 using System.Text;
@@ -82,5 +83,48 @@ public abstract class World
     protected static string ResumeToBattle()
     {
         return GamePlayer.Boot() + Run("wait 5", "click UI Root/TapStart/TapInput", "wait 5");
+    }
+
+    // A save as play leaves it at a round's last km: a first launch played into the battle, then the run at that km
+    // (the journeys before it done, a hero strong enough for its boss, the studio story at its event), written by the
+    // game's own save on quitting; then the next start from it.
+    protected static void StartFrom(int storyRound, float miles, int studioIdx = 0, int lv = 3000)
+    {
+        NewGameToBattle();
+        foreach (var e in DataManager_Super.Instance.GetGameData<baseEvent>().Where(e => e.story_round < storyRound || e.story_round == storyRound && e.km < miles))
+        {
+            PlayerSave.Instance.AddFlag(e.id);
+            PlayerSave.Instance.AddFlag(DataManager_Super.Instance.GetGameDataByID<baseJourney>(e.id).story_id);
+        }
+        PlayerInfo info = PlayerSave.Instance.Info;
+        info.storyRound = info.round = storyRound;
+        info.miles = miles;
+        info.lv = lv;
+        info.enemyId = 0;
+        info.lastquanoRexEventIdx = studioIdx;
+        if (studioIdx > 0) info.lastbuhoStatus = DataManager_Super.Instance.GetGameData<basebuhoEvent>()[0].status_flag;
+        info.partnerInfo[2].isLeaveTeam = storyRound > 1 && studioIdx < 19;
+        Run("quit");
+        ResumeToBattle();
+        // The crystals earned while away, when a second passed, are collected first.
+        if (BattleManager.Instance.OfflineResourcesWaiting) Run("call UIGameManager GetOfflineResources", "wait 5");
+    }
+
+    // Taps the battle until the condition holds (a story's taps go to its own input).
+    protected static void TapUntil(Func<bool> done, int taps = 600)
+    {
+        for (int i = 0; i < taps && !done(); i++)
+            Run(StoryTalking ? "click UI Root/StoryController/StoryInput" : "click UI Root/BattleInput", "wait 0.1");
+        Assert.True(done());
+    }
+
+    protected static bool StoryTalking => BattleManager.Instance != null && BattleManager.Instance.StoryController.IsTalking;
+
+    protected static string WaitFor(string scene, int seconds = 30)
+    {
+        string shown = "";
+        for (int i = 0; i < seconds && !shown.Contains("scene: " + scene); i++) shown += Run("wait 1");
+        Assert.Contains("scene: " + scene, shown);
+        return shown;
     }
 }
