@@ -33,6 +33,14 @@ public class StoryRoundsTests : World
         Assert.True(Active("Partner01") && !Active("Partner02"));
     }
 
+    [Fact]
+    public void AQuitDuringTheCreditsRollsThemAgainAtTheNextStart()
+    {
+        StartFrom(1, 500.1f);       // round 1's last journey done, its credits not over
+        Run("wait 10");
+        Assert.Equal((2, 0f), (Info.storyRound, Info.miles));
+    }
+
     // J33
     [Fact]
     public void InRoundTwoAtLevel300TheRebirthFormRebirthsAndPartnerTwoStaysAway()
