@@ -618,7 +618,7 @@ public partial class BattleManager
             }
             if (MainInfo.Instance.IsForceRebirth(_storyId))
             {
-                GameObject.Find("CGPlayer_Panel").GetComponent<CreditPlayer>().StartCredits(1);
+                StartCredits();
             }
             if (isEnding)
             {
@@ -701,13 +701,26 @@ public partial class BattleManager
     private bool CheckForceRebirth()
     {
         int _round = PlayerSave.Instance.Info.storyRound;
-        if (!MainInfo.Instance.CheckForceRebirth(_round)
-            || !DataManager_Super.Instance.GetGameData<baseEvent>().Exists(x => x.story_round == _round && MainInfo.Instance.IsForceRebirthWithJour(x.id)))
+        if (_creditsRolling || MainInfo.Instance.CheckForceRebirth(_round)
+            && DataManager_Super.Instance.GetGameData<baseEvent>().Exists(x => x.story_round == _round && MainInfo.Instance.IsForceRebirthWithJour(x.id)))
         {
-            return false;
+            StartCredits();
+            return true;
         }
-        GameObject.Find("CGPlayer_Panel").GetComponent<CreditPlayer>().StartCredits(1);
-        return true;
+        return false;
+    }
+
+    /// <summary>
+    /// The credits that end the round, once: a hit still under way may fell one more enemy meanwhile,
+    /// and each run of the credits raises the round.
+    /// </summary>
+    private void StartCredits()
+    {
+        if (!_creditsRolling)
+        {
+            _creditsRolling = true;
+            GameObject.Find("CGPlayer_Panel").GetComponent<CreditPlayer>().StartCredits(1);
+        }
     }
 
     public void GotoquanoRex()

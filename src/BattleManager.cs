@@ -107,6 +107,7 @@ public partial class BattleManager : MonoBehaviour
     private float _goblinStarFall;
     /// <summary>The miles stop after the round's last event until the ending has played.</summary>
     private bool _milesLocked;
+    private bool _creditsRolling;
     private string _pendingTip;
     private readonly object _tipLock = new object();
     #endregion
