@@ -15,7 +15,7 @@ public class StoryRoundsTests : World
     public void RoundOnesLastBossItsStoryAndTheCreditsStartRoundTwoWithItsOpeningWithoutPartnerTwo()
     {
         StartFrom(1, 499.9f);
-        TapUntil(() => StoryTalking && PlayerSave.Instance.Info.miles >= 500.1f);
+        TapUntil(() => StoryTalking && Info.miles >= 500.1f);
         Assert.Contains("This is where the road ends", GamePlayer.Screen());
         TapUntil(() => !StoryTalking);
         Assert.True(PlayerSave.Instance.ContainsFlag(330002));

@@ -103,7 +103,6 @@ public abstract class World
         info.enemyId = 0;
         info.lastquanoRexEventIdx = studioIdx;
         if (studioIdx > 0) info.lastbuhoStatus = DataManager_Super.Instance.GetGameData<basebuhoEvent>()[0].status_flag;
-        info.partnerInfo[2].isLeaveTeam = storyRound > 1 && studioIdx < 19;
         Run("quit");
         ResumeToBattle();
         // The crystals earned while away, when a second passed, are collected first.
@@ -111,9 +110,9 @@ public abstract class World
     }
 
     // Taps the battle until the condition holds (a story's taps go to its own input).
-    protected static void TapUntil(Func<bool> done, int taps = 600)
+    protected static void TapUntil(Func<bool> done)
     {
-        for (int i = 0; i < taps && !done(); i++)
+        for (int i = 0; i < 600 && !done(); i++)
             Run(StoryTalking ? "click UI Root/StoryController/StoryInput" : "click UI Root/BattleInput", "wait 0.1");
         Assert.True(done());
     }
