@@ -156,11 +156,14 @@ public partial class BattleManager : MonoBehaviour
         Timing.RunCoroutine(Init().CancelWith(gameObject));
     }
 
+    /// <summary>Leaving the battle ends its clocks, and the time away from it starts.</summary>
     private void OnDestroy()
     {
         if (Instance == this)
         {
             Instance = null;
+            EasyTimer.StopAllTimers();
+            MainManager.Instance.CacheOfflineResources();
         }
     }
 

@@ -22,17 +22,6 @@ public class MetaJobsTests : World
         return log;
     }
 
-    // The clock moves on while the game is closed: the time it was closed at, as the game stored it, lies back.
-    void ClosedFor(TimeSpan away)
-    {
-        string file = Path.Combine(DataDir, "PlayerPrefs.json");
-        var prefs = JObject.Parse(File.ReadAllText(file));
-        var cache = JObject.Parse((string)prefs["MainCache"]);
-        cache["OfflineTime"] = (DateTime.Now - away).ToString();
-        prefs["MainCache"] = cache.ToString();
-        File.WriteAllText(file, prefs.ToString());
-    }
-
     // A new app process: the store connection the game keeps in statics starts again (tests share one process).
     static string NewGameWithStore()
     {

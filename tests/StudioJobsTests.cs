@@ -11,9 +11,9 @@ public class StudioJobsTests : World
 
     // A run at the studio's fake event of its round, saved and started again (World.StartFrom), its story played: in
     // the studio. With an event index, the studio story already stands there; from round 4 the credits' entrance leads in.
-    static string ToStudio(int eventIdx = 0, int storyRound = 2)
+    static string ToStudio(int eventIdx = 0, int storyRound = 2, TimeSpan away = default)
     {
-        StartFrom(storyRound, 776.9f, eventIdx);
+        StartFrom(storyRound, 776.9f, eventIdx, away: away);
         if (storyRound >= 4) return EnterFromTheCredits();
         TapUntil(() => StoryTalking);
         TapUntil(() => !StoryTalking);
@@ -90,6 +90,25 @@ public class StudioJobsTests : World
         Assert.True(Studio.IsTalking);
         Assert.Contains("scene: MainBattle", PlayTalk() + Run("wait 3"));
         Assert.Equal((int)E_Scene.Battle, Info.lastSceneIdx);
+    }
+
+    [Fact]
+    public void TheBattleClocksStopInTheStudio_AndTheReturnPaysOnlyTheTimeAway()
+    {
+        // Closed for an hour: that hour is paid as the battle starts. The 777 km boss's clock runs as the story leads in.
+        ToStudio(away: TimeSpan.FromHours(1));
+        PlayTalk();
+        string log = Logged("wait 35");
+        Assert.DoesNotContain("Exception", log);
+        Assert.False(Info.isEscape);
+        Run("click OtherInputs/Door_01_Input", "wait 1");
+        Assert.Contains("scene: MainBattle", PlayTalk() + Run("wait 3"));
+        // The visit is paid at most for ten minutes; the boss is fought with a fresh clock.
+        var pending = new SuperBigNum(MainManager.Instance.MainCacheData.GetString("OfflineCrystal"));
+        Assert.True(pending < FormulaUtility.MaximumCrystalGetPerSecKMBase * 600 * MainInfo.Instance.Parameter["offline_crystal_get_proportion"]);
+        Run("call UIGameManager GetOfflineResources", "wait 1");
+        Assert.True(BattleManager.IsCurEnemyBoss);
+        Assert.InRange(int.Parse(GameObject.Find("EnemyHPB_Widget").transform.Find("ClockWidget").GetComponent<UILabel>().text), 25, 30);
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Reflection;
 using System.Text;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -88,7 +89,7 @@ public abstract class World
     // A save as play leaves it at a round's last km: a first launch played into the battle, then the run at that km
     // (the journeys before it done, a hero strong enough for its boss, the studio story at its event), written by the
     // game's own save on quitting; then the next start from it.
-    protected static void StartFrom(int storyRound, float miles, int studioIdx = 0, int lv = 3000)
+    protected static void StartFrom(int storyRound, float miles, int studioIdx = 0, int lv = 3000, TimeSpan away = default)
     {
         NewGameToBattle();
         foreach (var e in DataManager_Super.Instance.GetGameData<baseEvent>().Where(e => e.story_round < storyRound || e.story_round == storyRound && e.km < miles))
@@ -104,9 +105,21 @@ public abstract class World
         info.lastquanoRexEventIdx = studioIdx;
         if (studioIdx > 0) info.lastbuhoStatus = DataManager_Super.Instance.GetGameData<basebuhoEvent>()[0].status_flag;
         Run("quit");
+        if (away > TimeSpan.Zero) ClosedFor(away);
         ResumeToBattle();
         // The crystals earned while away, when a second passed, are collected first.
         if (BattleManager.Instance.OfflineResourcesWaiting) Run("call UIGameManager GetOfflineResources", "wait 5");
+    }
+
+    // The clock moves on while the game is closed: the time it was closed at, as the game stored it, lies back.
+    protected static void ClosedFor(TimeSpan away)
+    {
+        string file = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "PlayerPrefs.json");
+        var prefs = JObject.Parse(File.ReadAllText(file));
+        var cache = JObject.Parse((string)prefs["MainCache"]);
+        cache["OfflineTime"] = (DateTime.Now - away).ToString();
+        prefs["MainCache"] = cache.ToString();
+        File.WriteAllText(file, prefs.ToString());
     }
 
     // Taps the battle until the condition holds (a story's taps go to its own input).
