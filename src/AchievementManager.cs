@@ -48,8 +48,7 @@ public class AchievementManager : MonoBehaviour
         // achievedList is still null.
         Social.LoadAchievements((IAchievement[] achievements) =>
         {
-            // On a failed load achievedList stays null, and SendAchievement would then throw in
-            // FindIndex.
+            // On a failed load achievedList stays null, and SendAchievement then reports nothing.
             if (achievements == null)
             {
                 Debug.LogError("Load Achievements Error");
@@ -119,6 +118,10 @@ public class AchievementManager : MonoBehaviour
         // so the lookup below still runs and finds no match.
         string _id = GetID(_type, _reach);
         if (_id == string.Empty)
+        {
+            return;
+        }
+        if (achievedList == null)
         {
             return;
         }
