@@ -85,10 +85,16 @@ public class AnalyticsManager : MonoBehaviour
 
         // Expects the receipt to be JSON holding a "Payload" string that is itself JSON with a
         // "signature" field.
-        JSONObject jsonReceipt = new JSONObject(_receipt);
+        JSONObject jsonReceipt = new JSONObject(_receipt ?? string.Empty);
 
-        JSONObject jsonPayload = new JSONObject(jsonReceipt["Payload"].str);
-        _signature = jsonPayload["signature"].str;
+        if (jsonReceipt["Payload"] != null)
+        {
+            JSONObject jsonPayload = new JSONObject(jsonReceipt["Payload"].str ?? string.Empty);
+            if (jsonPayload["signature"] != null)
+            {
+                _signature = jsonPayload["signature"].str;
+            }
+        }
 
         result = Analytics.Transaction(_iapProductId, _localizedPrice, _localizedPriceCurrencyCode, _receipt, _signature);
         switch (result)
