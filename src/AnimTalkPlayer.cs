@@ -33,10 +33,6 @@ public class AnimTalkPlayer : MonoBehaviour
     public bool                             IsPlaying               = false;
 
     [HideInInspector]
-    bool                                    _whileWaiting           = false;
-    [HideInInspector]
-    bool                                    _yielderWaiting         = false;
-    [HideInInspector]
     bool                                    _waitDip                = false;
 
     List<int>                               _performingIdx          = new List<int>();
@@ -275,6 +271,9 @@ public class AnimTalkPlayer : MonoBehaviour
         _skShadow.localPosition = ShadowPos(_animTalk.is_move.Equals(1) ? _animTalk.start_point : _animTalk.target_point);
 
 
+        bool                    _moveWaiting        = false;
+        bool                    _moveYielding       = false;
+
         if (_animTalk.is_move.Equals(1) && !_baseNpc.kind.Equals(3))      // 有移動
         {
             _skAnim.transform.localScale = new Vector3(
@@ -288,16 +287,16 @@ public class AnimTalkPlayer : MonoBehaviour
             // waits for move_duration instead, which keeps timing the same as a real move.
             if (!_animTalk.start_point.Equals(_animTalk.target_point))
             {
-                _whileWaiting = true;
+                _moveWaiting = true;
 
                 _skAnim.transform.position = Poses[_animTalk.start_point].position;
 
-                DOTween.To(() => _skAnim.transform.position, x => _skAnim.transform.position = x, Poses[_animTalk.target_point].position, _animTalk.move_duration).OnComplete(() => _whileWaiting = false);
+                DOTween.To(() => _skAnim.transform.position, x => _skAnim.transform.position = x, Poses[_animTalk.target_point].position, _animTalk.move_duration).OnComplete(() => _moveWaiting = false);
                 DOTween.To(() => _skShadow.localPosition, x => _skShadow.localPosition = x, ShadowPos(_animTalk.target_point), _animTalk.move_duration);
             }
             else
             {
-                _yielderWaiting = true;
+                _moveYielding = true;
                 
                 _skAnim.transform.position = Poses[_animTalk.target_point].position;
             }
@@ -317,16 +316,15 @@ public class AnimTalkPlayer : MonoBehaviour
             ((Component)_skAnim).transform.position     = Poses[_animTalk.target_point].position;
         }
 
-        if (_yielderWaiting)
+        if (_moveYielding)
         {
             yield return Timing.WaitForSeconds(_animTalk.move_duration);
-            _yielderWaiting = false;
+            _moveYielding = false;
         }
 
-        // _whileWaiting and _yielderWaiting are fields shared by every ProcessDetail coroutine
-        // running at once, so one row's move completing clears the wait for all rows that are
-        // still moving.
-        while (_whileWaiting)
+        // Each ProcessDetail coroutine keeps its own move flags, so one row's move completing
+        // does not clear the wait for other rows that are still moving.
+        while (_moveWaiting)
             yield return Timing.WaitForSeconds(0.5f);
 
         yield return Timing.WaitForSeconds(_animTalk.main_anim_delay);
