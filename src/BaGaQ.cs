@@ -267,6 +267,10 @@ public sealed class BaGaQ : QMr.Ctl.QTE
         {
             pos = mr.UIPos[pid = _pid];
             time = _f;
+            nextNum = 0;
+            isLight = false;
+            UIsp.color = Color.white;
+            src.gameObject.SetActive(true);
             lid = 0;
         }
         void Upr()
