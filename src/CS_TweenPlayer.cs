@@ -36,12 +36,12 @@ public class CS_TweenPlayer : MonoBehaviour
 	{
 		IsPlaying = false;
 
-		if (PlayOnAwake) { PlayForward (); }
-
-		// The tags are assigned after PlayOnAwake has already started a run, so that first run is
-		// tagged with null and ResetAll cannot kill it by tag.
+		// The tags are assigned before PlayOnAwake starts a run, so that first run is tagged too
+		// and ResetAll can kill it by tag.
 		_instanceId_forward = System.Guid.NewGuid ().ToString ();
 		_instanceId_backward = System.Guid.NewGuid ().ToString ();
+
+		if (PlayOnAwake) { PlayForward (); }
 	}
 
 	/// <summary>
@@ -127,6 +127,10 @@ public class CS_TweenPlayer : MonoBehaviour
 					// beginning.
 					_ptween.resetOnPlay = true;
 					if (_ptween.onFinished.Count > 0) { _ptween.onFinished.Clear (); }
+					if (y == _group.Members.Count - 1 && _group.OnFinished.Count > 0) 
+					{
+						_ptween.onFinished.AddRange (_group.OnFinished);
+					}
 					if (x == Groups.Count - _lastIndex) {
 						if (y == _group.Members.Count - 1) 
 						{							
@@ -303,7 +307,7 @@ public class CS_TweenPlayer : MonoBehaviour
 		public bool CustomLPN;
 
 		/// <summary>
-		/// OnStart is not recreated here and keeps its previous list, which may be null.
+		/// OnStart is not recreated here and keeps its previous list, or gets an empty one if it had none.
 		/// </summary>
 		public void Init()
 		{
@@ -314,6 +318,7 @@ public class CS_TweenPlayer : MonoBehaviour
 			CustomLPN = false;
 
 			OnFinished = new List<EventDelegate> ();
+			if (OnStart == null) { OnStart = new List<EventDelegate> (); }
 		}
 
 		public void SetGN(string _name)
