@@ -79,10 +79,12 @@ public class ChangeSceneryCutScene : MonoBehaviour
 
 	private void StartMapSceneAnim(bool _isActive)
 	{
-		// Repeating the current state returns before OnFinish, so IsPlaying and the blocker stay
-		// set and every later SetActiveCutScene call is ignored.
+		// Repeating the current state finishes at once without playing the scene.
 		if (MapIsActive == _isActive)
+		{
+			OnFinish ();
 			return;
+		}
 		MapIsActive = _isActive;
 		Timing.RunCoroutine (_MapSceneProcess(_isActive));
 	}
@@ -134,7 +136,10 @@ public class ChangeSceneryCutScene : MonoBehaviour
 	private void StartPartnerSceneAnim(bool _isActive, int _id)
 	{
 		if (PartnerIsActive == _isActive)
+		{
+			OnFinish ();
 			return;
+		}
 		PartnerIsActive = _isActive;
 		Timing.RunCoroutine (_PartnerSceneProcess (_isActive, _id));
 	}
