@@ -29,11 +29,12 @@ public class DipScreenController : MonoBehaviour {
 
 	/// <summary>
 	/// The total time is split in thirds: fade in, wait, fade out; 3s gives 1s each. Any earlier
-	/// complete action is left in place here.
+	/// complete action is cleared here.
 	/// </summary>
 	public void DipToWhite(float _duration = 3.0f, System.Action _processAction = null, bool _hold = false)
 	{
 		ProcessAction = _processAction;
+		CompleteAction = null;
 		Blocker.color = TransWhite;
 		DoDipTween (SolidWhite, _duration, _hold);
 	}
