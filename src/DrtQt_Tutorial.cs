@@ -238,6 +238,7 @@ public class DrtQt_Tutorial : global::QMr.Ctl.QTE
         tutor -= StartTest;
 
         for (int i = 0; i < contents.Length; i++) contents[i].React();
+        sco = 0;
         isTeaching = false;
         first = false;
         for (int i = 0; i < 3; i++) Drt[i].gameObject.SetActive(false);
