@@ -230,9 +230,9 @@ public sealed class EatQt : global::QMr.Ctl.QTE
         PigSp[3].color = PigSp[2].color = PigSp[TpLneID[NRn - 1]].color = Color.white;
         if (_b)
         {
-            // Average time per item, times items eaten per row, over LnNum. With 20 eaten in 18 s
+            // Elapsed time, times LnNum, over items eaten. With 20 eaten in 18 s
             // the result is 18, under 20, which gives 3.
-            float tmp = (Time.timeSinceLevelLoad - StTms) * EatNm / LnNum;
+            float tmp = (Time.timeSinceLevelLoad - StTms) * LnNum / EatNm;
             sco = tmp < (1f * LnNum) ? 3 : (tmp < (1.2f * LnNum) ? 2 : (tmp < (1.5f * LnNum) ? 1 : 0));
         }
         else sco = 0;
