@@ -74,7 +74,7 @@ public class EatQt_Tutorial : QTE
         shuffle();
         BG.SetActive(true);
         startTimes = Time.timeSinceLevelLoad;
-        curTpID = TpNext = 0;
+        curTpID = TpNext = EatNm = 0;
         // State 3 is EaChk, which waits for the next queued tap.
         eventState = 3;
         StUpr(Upr);
@@ -587,10 +587,10 @@ public class EatQt_Tutorial : QTE
                     for (int child = 0; child < transform.childCount; ++child)
                         Destroy(transform.GetChild(child).gameObject);
                 }
-                // Value v = elapsed * EatNm / 20 compared with 20, 24 and 30 gives 3, 2 or 1,
-                // otherwise 0. For example, 10 s and 30 eaten gives 15, which is 3 stars. A bomb
+                // Value v = elapsed * 20 / EatNm compared with 20, 24 and 30 gives 3, 2 or 1,
+                // otherwise 0. For example, 15 s and 20 eaten gives 15, which is 3 stars. A bomb
                 // always gives 0.
-                sco = _b ? (((Time.timeSinceLevelLoad - startTimes) * EatNm) / lineNumber) < (1f * lineNumber) ? 3 : ((Time.timeSinceLevelLoad - startTimes) * EatNm) / lineNumber < (1.2f * lineNumber) ? 2 : ((Time.timeSinceLevelLoad - startTimes) * EatNm) / lineNumber < (1.5f * lineNumber) ? 1 : 0 : 0;
+                sco = _b ? (((Time.timeSinceLevelLoad - startTimes) * lineNumber) / EatNm) < (1f * lineNumber) ? 3 : ((Time.timeSinceLevelLoad - startTimes) * lineNumber) / EatNm < (1.2f * lineNumber) ? 2 : ((Time.timeSinceLevelLoad - startTimes) * lineNumber) / EatNm < (1.5f * lineNumber) ? 1 : 0 : 0;
                 isEnd = true;
                 End();
                 SaveCount((int)ID - 1);
