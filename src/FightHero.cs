@@ -666,6 +666,7 @@ public class FightHero : FightCharacter
     {
         SummonLaunching = E_SummonType.None;
         CurSkin = E_HeroSkin.Hero;
+        _atkFirst = false;
 
         SummonEndVFX.SetAnim("Smoke_02");
 
