@@ -129,9 +129,10 @@ public class FightPartner : FightCharacter
         _recoverTimeBuffValue *= 1 - BattleManager.Instance.Buff.GetPlusValue(E_SkillType.PartnerRecoverTimeReduce, false);
         curDeadCDBuff = _recoverTimeBuffValue;
 
-        // This restored timer is not passed to SignTimerSave, unlike the one started in
+        // This restored timer is passed to SignTimerSave, like the one started in
         // ApplyKilled.
         DeadCDTimer = EasyTimer.StartTimer(string.Format("PartnerResurrectTimer_{0}", Index), _duration).OnTimerUpdate(UpdateResurrectTimer).OnTimerComplete(Resurrect);
+        PlayerSave.Instance.SignTimerSave(DeadCDTimer);
 
         if (_uiBtn == null)
         {
