@@ -54,11 +54,11 @@ public class FormulaUtility {
     public static SuperBigNum NextHeroDamagePerClickIncreased {
 		get {
 			// Mirrors the protection rule in HeroDamagePerClick; both must change together, and
-			// under protection this returns lv itself, not a difference.
+			// under protection this returns the one-point gain per level.
 			if ((PlayerSave.Instance.Info.storyRound == 2 && PlayerSave.Instance.Info.lv <= 6)
 				|| (PlayerSave.Instance.Info.storyRound >= 3 && PlayerSave.Instance.Info.lv <= 20)) {
 				//新手保護
-				return new SuperBigNum(PlayerSave.Instance.Info.lv, 0);
+				return new SuperBigNum(1, 0);
 			} else {
 				return NextHeroDPSIncreased * (1f /MainInfo.Instance.Parameter["click_count_per_second"]);
 			}
