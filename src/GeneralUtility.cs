@@ -95,9 +95,8 @@ public static class GeneralUtility
     public static object GetValueFromType<T>(this T _type, string _fieldName)
     {
         object retVal = null;
-        // GetField with no binding flags finds only public instance fields, so private fields
-        // return null.
-        FieldInfo fieldInfo = _type.GetType().GetField(_fieldName);
+        // Looks up public and private instance fields.
+        FieldInfo fieldInfo = _type.GetType().GetField(_fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         if (fieldInfo == null)
         {
             return retVal;
@@ -126,6 +125,10 @@ public static class GeneralUtility
 
         if (_gapNum > 0)        // Expand
         {
+            foreach (Transform _child in _targetGrid.GetChildList())
+            {
+                _child.gameObject.SetActive(true);
+            }
             for (int x = 0; x < _gapNum; x++)
             {
                 AddGridChild(_targetGrid, _obj);
@@ -136,9 +139,8 @@ public static class GeneralUtility
             _gapNum = Mathf.Abs(_gapNum);
             for (int x = 0; x < _gapNum; x++)
             {
-                // Deleting index x while the list shrinks skips children. Every other child is
-                // removed rather than a run from the front.
-                DelGridChild(_targetGrid, x);
+                // Children are removed as a run from the front.
+                DelGridChild(_targetGrid, 0);
             }
         }
         else
