@@ -68,6 +68,7 @@ public sealed class Kf_TutuMnr : MonoBehaviour
 		BubbleTween.ResetToBeginning();
 		// This stops a pending wait from an earlier unlock, so only one loop runs.
 		StopCoroutine("Rpt");
+		Sk.gameObject.SetActive(TutuSwitchOpen);
 		OneRn();
 	}
 	void OneRn()
