@@ -25,8 +25,8 @@ public class LocalHTMLSceneManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Reuses a GameObject named "WebView" if one exists. Each call still adds another UniWebView
-    /// component to it.
+    /// Reuses a GameObject named "WebView" if one exists. Its UniWebView component is also reused,
+    /// and one is added only if none exists.
     /// </summary>
     UniWebView CreateWebView()
     {
@@ -36,7 +36,11 @@ public class LocalHTMLSceneManager : MonoBehaviour
             webViewGameObject = new GameObject("WebView");
         }
 
-        var webView = webViewGameObject.AddComponent<UniWebView>();
+        var webView = webViewGameObject.GetComponent<UniWebView>();
+        if (webView == null)
+        {
+            webView = webViewGameObject.AddComponent<UniWebView>();
+        }
         webView.toolBarShow = true;
 
         return webView;
