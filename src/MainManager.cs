@@ -414,7 +414,7 @@ public class MainManager : MonoBehaviour
                 GoogleSignInUserCache = _task.Result;
                 Credential googleCredential = GoogleAuthProvider.GetCredential(_task.Result.IdToken, null);
                 D4FirebaseAuth.SignInWithCredentialAsync(googleCredential).ContinueWith(_authTask => {
-                    if (_authTask.IsCompleted)
+                    if (_authTask.IsCompleted && !_authTask.IsFaulted && !_authTask.IsCanceled)
                     {
                         _signInCompleted.SetResult(_authTask.Result);
                         FirebaseUserCache = _authTask.Result;
@@ -777,6 +777,11 @@ public class MainManager : MonoBehaviour
                     {
                         _getCloudSave = true;
                     }
+                    if (_cloudSave == null)
+                    {
+                        _getCloudSave = true;
+                        continue;
+                    }
                     _localSave = (PlayerInfo)valvatecCryptography.BinaryToObject(MainCacheData.GetString("PlayerSave"));
                     bool _waitSaveCompare = true;
                     bool _chooseCloudSave = false;
@@ -1078,7 +1083,7 @@ public class MainManager : MonoBehaviour
     {
         FirebaseDatabase.DefaultInstance.GetReference(FrBRef + D4FirebaseAuth.CurrentUser.Email.Replace('.', '_')).GetValueAsync().ContinueWith(_get =>
         {
-            if (_get.IsCompleted)
+            if (_get.IsCompleted && !_get.IsFaulted && !_get.IsCanceled)
             {
                 if (_get.Result.Value == null)
                 {
@@ -1150,7 +1155,7 @@ public class MainManager : MonoBehaviour
                                 D4FirebaseAuth.CurrentUser.Email.Replace('.', '_')).SetValueAsync(_dataToSave)
                                 .ContinueWith((_set) =>
                                 {
-                                    if (_set.IsCompleted)
+                                    if (_set.IsCompleted && !_set.IsFaulted && !_set.IsCanceled)
                                     {
                                         BattleManager.Instance.ShowSystemTip("      Game Saved To Cloud!", false);
                                     }
