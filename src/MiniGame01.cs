@@ -62,10 +62,12 @@ public class MiniGame01 : MiniGameBase
         NowTime /= 1000;
         string _str = NowTime.ToString("F2");
         SWTime.text = _str;
-        // Nothing in this method clears IsReadyToKill, so once time reaches zero GameOver is
-        // started again on every physics step until something else stops it.
+        // IsReadyToKill is cleared once time reaches zero, so GameOver is started only once.
         if (NowTime <= 0)
+        {
+            IsReadyToKill = false;
             Timing.RunCoroutine(GameOver());
+        }
     }
     public override void Appear()
     {
