@@ -5,9 +5,9 @@ public class MiniGame03_Touch : MonoBehaviour
 {
     void OnCollisionEnter2D(Collision2D coll)
     {
-        // Any collision while airborne counts as a landing. The DeadLimit check still runs
+        // Any collision while airborne, other than with DeadLimit, counts as a landing. The DeadLimit check still runs
         // afterward.
-        if(!MiniGame03.Instance.IsReadyToFly)
+        if(!MiniGame03.Instance.IsReadyToFly && coll.gameObject.name != "DeadLimit")
             MiniGame03.Instance.CheckBox(coll.gameObject);
         if(coll.gameObject.name == "DeadLimit")
         {

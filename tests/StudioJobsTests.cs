@@ -201,7 +201,8 @@ public class StudioJobsTests : World
         // The stone stood on crumbles, but only the fall onto DeadLimit ends the round: 5 points, the first tier's 10 gold.
         Run("wait 3.5");
         Assert.Null(GamePlayer.Find("UI Root/MiniGame03/ResultObj"));
-        Run("contact MiniGame03/Touch MiniGame03/DeadLimit", "wait 5");
+        // A last jump misses and falls onto DeadLimit, which is no landing.
+        Run("call MiniGame03 OnTouch", "wait 0.4", "contact MiniGame03/Touch MiniGame03/DeadLimit", "wait 5");
         Assert.Equal("5", GamePlayer.Find("UI Root/MiniGame03/ScoreObj").GetComponent<UILabel>().text);
         Assert.Equal("New Record!\nGet 10 Golds", GoldInfo("MiniGame03"));
         Run("call MiniGame03 OnResultLeave", "wait 4");
