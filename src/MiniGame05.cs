@@ -47,6 +47,9 @@ public class MiniGame05 : MiniGameBase {
 	}
 
 	public override IEnumerator<float> GameOver(int Result = 0){
+		if(StonrTweener != null){
+			StonrTweener.Kill();
+		}
 		yield return Timing.WaitForSeconds(1);
 		Timing.RunCoroutine(base.GameOver(1));
 	}
