@@ -170,9 +170,9 @@ public class MiniGameBase : MonoBehaviour {
 
 	void PlayScoreAnim(){
 		isShowRecord = true;
-		// Maps the current tier to a row index, wrapping once past the three rows.
+		// Maps the current tier to a row index, wrapping around the three rows.
 		int _val = curLevel - startLevel;
-		if(_val >= achieveRows.Length){
+		while(_val >= achieveRows.Length){
 			_val -= achieveRows.Length;
 		}
 		// Blinks the row from 0.5 to 1 alpha over 5 yoyo loops, then moves on to the next tier.
