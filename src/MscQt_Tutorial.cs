@@ -443,7 +443,7 @@ public class MscQt_Tutorial : QMr.Ctl.QTE
 			MscQt_T.endTpNum++;
 			// Distance from the perfect moment, x = 1: under 0.1 scores 3, under 0.3 scores 1,
 			// otherwise none.
-			float x = Mathf.Abs (tm.O2l * 1.5f - 1f);
+			float x = Mathf.Abs (tm.O2l * (MscQt_T.isTeaching ? 1f : 1.5f) - 1f);
 			mvr.gameObject.SetActive (false);
 			if (x < 0.1f) {
 				Fbk.Run (0);
