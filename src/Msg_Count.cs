@@ -197,9 +197,9 @@ public class Msg_Count : BaseForm
     {
         while (true)
         {
-            // GameDuration is read as a date whose day 1 means zero days, so Day 3 shows "2 Days".
+            // GameDuration is read as a date counted from DateTime.MinValue, so its third day shows "2 Days".
             CountsNum[11].text = string.Format("{0} Days, {1}", 
-                MainManager.Instance.GameDuration.Day - 1, 
+                (MainManager.Instance.GameDuration - System.DateTime.MinValue).Days, 
                 MainManager.Instance.GameDuration.ToString("HHHH : mm : ss"));
             yield return Timing.WaitForSeconds(1f);
 

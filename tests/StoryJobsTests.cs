@@ -158,7 +158,10 @@ public class StoryJobsTests : World
         NewGameToBattle();
         Assert.Contains("Msg_TalkTomorrow/LabelArray_1: Tap monsters to attack.", Setting("Obj1"));
         Run("call UIManager CloseForm", "wait 2", "click UI Root/BattleInput");
-        Assert.Contains("Counts_1/EX_Num: 1", Setting("Obj2"));                  // the taps made
+        MainManager.Instance.GameDuration = new DateTime().AddDays(40);         // played for 40 days
+        string counts = Setting("Obj2");
+        Assert.Contains("Counts_1/EX_Num: 1", counts);                          // the taps made
+        Assert.Contains("Counts_11/EX_Num: 40 Days, ", counts);
         Run("call UIManager CloseForm", "wait 2");
         Setting("Obj5");
         Assert.True(UIManager.Instance.FormShowing(FormType.Msg_Credit));
