@@ -359,7 +359,7 @@ public struct SuperBigNum
         }
 
         // 단위가 Digits의 길이보다 긴 경우 최종 단위를 Digits의 길이에 맞게 설정해줌
-        MinUnit = nwList.Count - 1 >= (Digits.Length - 1) ? newUnit(nwList.Count - (Digits.Length - 1)) : 0;
+        MinUnit = nwList.Count > Digits.Length ? newUnit(nwList.Count - Digits.Length) : 0;
     }
 
     /// <summary>
@@ -496,8 +496,8 @@ public struct SuperBigNum
     }
 
     /// <summary>
-    /// With _numUp true, only an overflow of Digits[9] is handled, by shifting the unit. Otherwise
-    /// a full carry and fraction pass is run.
+    /// With _numUp true, an overflow of Digits[9] is handled by shifting the unit, followed by a
+    /// full carry pass. Otherwise a full carry and fraction pass is run.
     /// </summary>
     public void RefreshMetric(bool _numUp = true)
     {
@@ -510,6 +510,7 @@ public struct SuperBigNum
             if (Digits[9] >= 1000f)
             {
                 upUnitMetric();
+                refreshMetric();
             }
             else
             {
@@ -609,9 +610,8 @@ public struct SuperBigNum
             // 계산 문제로 qu는 넘어가지 않는 문제가 있기 때문에 아래의 계산을 조건에 맞게 추가함
             if (i != 9)
             {
-                // Here the carry happens only above 1000, not at 1000. A group of exactly 1000
-                // stays unnormalized.
-                if (tSbn.Digits[i] > 1000)
+                // Here the carry happens at 1000 or more.
+                if (tSbn.Digits[i] >= 1000)
                 {
                     tSbn.Digits[i + 1] += Mathf.Floor(tSbn.Digits[i] / 1000f);
                     tSbn.Digits[i] -= Mathf.Floor(tSbn.Digits[i] / 1000f) * 1000f;
@@ -913,8 +913,8 @@ public struct SuperBigNum
     }
 
     /// <summary>
-    /// A factor greater than 1 only handles overflow of Digits[9]. Lower groups of 1000 or more are
-    /// left uncarried until a later full refresh. A factor between 0 and 1 does a full carry and
+    /// A factor greater than 1 shifts the unit on overflow of Digits[9] and carries all groups.
+    /// A factor between 0 and 1 does a full carry and
     /// fraction pass.
     /// </summary>
     public static SuperBigNum operator * (SuperBigNum _a, float _f)
