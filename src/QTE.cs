@@ -369,7 +369,7 @@ public sealed class QMr
 
         /// <summary>
         /// Progress from 0 up to 1. With isPause it pushes the deadline forward by the last
-        /// recorded remainder; the returned 1 - record is only a fraction when the duration is 1 s.
+        /// recorded remainder and returns the progress held at that remainder.
         /// </summary>
         public float O2l
         {
@@ -378,7 +378,7 @@ public sealed class QMr
             if( isPause )
             {
               this.tmr = Time.timeSinceLevelLoad + record;
-              return 1.0f - record;
+              return 1.0f - record * this.tm;
             }
 
             if( Time.timeSinceLevelLoad < this.tmr )
