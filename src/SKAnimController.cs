@@ -225,6 +225,7 @@ public class SKAnimController : MonoBehaviour
 		{
 			yield return Timing.WaitForSeconds(0.5f);
 		}
+		_skAnim.state.Event -= AnimationEventByName;
 		_skAnim.state.Event += AnimationEventByName;
 	}
 	
