@@ -515,7 +515,7 @@ public class StoryController : MonoBehaviour
                         _lastNpcR = _tempNpc;
                         _tempbaseCharacterR = DataManager_Super.Instance.GetGameDataByKey<baseCharacter>("npc_id", _tempNpc);
                         _tempbaseNpcR = DataManager_Super.Instance.GetGameDataByID<baseNpc>(_tempNpc);
-                        Timing.RunCoroutine(ChangeSpine<T>(CharacterCH_R, _tempbaseNpcR.pic, _tempbaseCharacterR, E_TalkSide.Right, false, _stories[CurStep + 1]));
+                        Timing.RunCoroutine(ChangeSpine<T>(CharacterCH_R, _tempbaseNpcR.pic, _tempbaseCharacterR, E_TalkSide.Right, false, _stories[Mathf.Min(CurStep + 1, _stories.Length - 1)]));
                         RPosMove(_nextNpcR == _lastNpcR, new EventDelegate(() => {
                             _waitForTweenR = false;
                         }));
@@ -554,7 +554,7 @@ public class StoryController : MonoBehaviour
                         _lastNpcL = _tempNpc;
                         _tempbaseCharacterL = DataManager_Super.Instance.GetGameDataByKey<baseCharacter>("npc_id", _tempNpc);
                         _tempbaseNpcL = DataManager_Super.Instance.GetGameDataByID<baseNpc>(_tempNpc);
-                        Timing.RunCoroutine(ChangeSpine<T>(CharacterCH_L, _tempbaseNpcL.pic, _tempbaseCharacterL, E_TalkSide.Left, false, _stories[CurStep + 1]));
+                        Timing.RunCoroutine(ChangeSpine<T>(CharacterCH_L, _tempbaseNpcL.pic, _tempbaseCharacterL, E_TalkSide.Left, false, _stories[Mathf.Min(CurStep + 1, _stories.Length - 1)]));
                         LPosMove(_nextNpcL == _lastNpcL, new EventDelegate(() => {
                             _waitForTweenL = false;
                         }));
