@@ -603,7 +603,7 @@ public class SummonInfoUI : BaseForm
 			Obj.transform.Find("Value").GetComponent<UILabel>().text = "0";
 			Obj.transform.Find("LV").GetComponent<UILabel>().text = MainInfo.GetLang("common_000029") + "0";
 		}
-		Obj.transform.Find("Unit").GetComponent<UILabel>().text = UnitDisplay(upgrades[LV - 1].skillType);
+		Obj.transform.Find("Unit").GetComponent<UILabel>().text = UnitDisplay(upgrades[Mathf.Max(LV - 1, 0)].skillType);
 		Obj.transform.Find("Doc").GetComponent<UILabel>().text = MainInfo.GetLang(Skill.content);
 		GameObject gameObject = Obj.transform.Find("LevelUpBtn").gameObject;
 		int nextVal = -1;
@@ -618,7 +618,7 @@ public class SummonInfoUI : BaseForm
 		}
 		else
 		{
-			nextVal = Mathf.FloorToInt(upgrades[LV].param * (float)DigitDisplay(upgrades[LV - 1].skillType));
+			nextVal = Mathf.FloorToInt(upgrades[LV].param * (float)DigitDisplay(upgrades[LV].skillType));
 			text = " " + UnitDisplay(upgrades[LV].skillType);
 			gameObject.transform.Find("levelUpATKLabel").GetComponent<UILabel>().text = nextVal + text;
 			// The cost is always taken from the level of skill slot 0, whatever slot this widget
