@@ -394,8 +394,8 @@ public class TapStartController : MonoBehaviour {
                                 yield return waitForSeconds_2_sec;
 
                                 // Waits up to about 50 × 0.02 s = 1 s for PlayerSave_Local to
-                                // appear. On timeout it asks for a new login but still goes on to
-                                // the comparison below with whatever is cached.
+                                // appear. On timeout it asks for a new login and skips the
+                                // comparison below for this pass.
                                 while (!MainManager.Instance.MainCacheData.HasKey("PlayerSave_Local"))
                                 {
                                     _waitNum += 1;
@@ -407,20 +407,22 @@ public class TapStartController : MonoBehaviour {
                                     yield return waitForSeconds_2_sec;
                                 }
 
+                                if (_configureFirebase)
+                                    continue;
 
                                 PlayerInfo LocalSaveFormat = null;
                                 PlayerInfo CloudSaveFormat = null;
 
                                 try
                                 {
-                                    // A bad local blob leaves LocalSaveFormat null and only queues
-                                    // the retry prompt. The comparison still runs in this same
-                                    // pass with the null value.
+                                    // A bad local blob leaves LocalSaveFormat null and queues
+                                    // the retry prompt. The comparison is skipped in this pass.
                                     LocalSaveFormat = (PlayerInfo)valvatecCryptography.BinaryToObject(MainManager.Instance.MainCacheData.GetString("PlayerSave_Local"));
                                 }
                                 catch
                                 {
                                     _askGetCloudSaveAgain = true;
+                                    continue;
                                 }
                                 CloudSaveFormat = (PlayerInfo)valvatecCryptography.BinaryToObject(MainManager.Instance.MainCacheData.GetString("PlayerSave"));
 
