@@ -237,7 +237,7 @@ namespace Tutorial
         private void ResetStep()
         {
             blocker.SetActive(false);
-            for (int i = 0; i < triggerEvent.Length; i++)
+            for (int i = triggerEvent.Length - 1; i >= 0; i--)
             {
                 // Callbacks must be removed before triggerEvent is cleared; otherwise they would
                 // pile up on the next SetStep.
