@@ -73,6 +73,7 @@ public class hitLabel : MonoBehaviour
 
         if (isRunning == false)
         {
+            isRunning = true;
             Timing.RunCoroutine(mvCoro(), Segment.FixedUpdate);
         }
         else
