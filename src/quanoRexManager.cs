@@ -1936,6 +1936,7 @@ public class quanoRexManager : MonoBehaviour
         }
         else
         {
+            _performingIdx.Remove(_animScript.index);
             yield break;
         }
 		
