@@ -1860,6 +1860,7 @@ public class quanoRexManager : MonoBehaviour
         _performingIdx.Add(_animScript.index);
         SKAnimController _skAnim = null;
         int kind = 0;
+        bool _whileWaiting = false, _yielderWaiting = false;
         bool isCam = false;
         // npc_id ranges: 100000..109999 heroes, 0 a camera move, 139901..139999 studio staff;
         // anything else is ignored.
@@ -2004,8 +2005,7 @@ public class quanoRexManager : MonoBehaviour
             _skAnim.transform.position = Poses[_animScript.target_point].position;
         }
 
-        // _whileWaiting and _yielderWaiting are shared across all parallel ProcessAnimDetail runs,
-        // so one line's move also delays the others.
+        // Each ProcessAnimDetail run keeps its own move flags, so one line's move does not delay the others.
         if (_yielderWaiting)
         {
             yield return Timing.WaitForSeconds(_animScript.move_duration);
@@ -2439,10 +2439,6 @@ public class quanoRexManager : MonoBehaviour
 	UISprite underlayer;
 	CS_SEPlayer SEPlayer;
 	 
-	[HideInInspector]
-	bool _whileWaiting;
-	[HideInInspector]
-	bool _yielderWaiting;
 
     // part one
     Transform partONE;
