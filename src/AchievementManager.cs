@@ -160,7 +160,7 @@ public class AchievementManager : MonoBehaviour
         // gives 0, and a value of 0 is never reported.
         try
         {
-            FarestMiles = long.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.FarestMiles).ToDODOLODODODOLODODODOLODODADADAString());
+            FarestMiles = long.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.FarestMiles).ToStringForever());
         }
         catch (System.Exception ex)
         {
@@ -185,7 +185,7 @@ public class AchievementManager : MonoBehaviour
 
         try
         {
-            Score = long.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.Click).ToDODOLODODODOLODODODOLODODADADAString());
+            Score = long.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.Click).ToStringForever());
         }
         catch (System.Exception ex)
         {
@@ -209,7 +209,7 @@ public class AchievementManager : MonoBehaviour
 
         try
         {
-            crystalCounts = long.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.Crystal).ToDODOLODODODOLODODODOLODODADADAString());
+            crystalCounts = long.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.Crystal).ToStringForever());
         }
         catch (System.Exception ex)
         {

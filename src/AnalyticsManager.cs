@@ -135,7 +135,7 @@ public class AnalyticsManager : MonoBehaviour
         {
             // Overflow is clamped to int.MaxValue; any other parse failure is ignored and leaves
             // the key as it was.
-            playerEventData[AchieveEnum.TotalHeroLv.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.TotalHeroLv).ToDODOLODODODOLODODODOLODODADADAString());
+            playerEventData[AchieveEnum.TotalHeroLv.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.TotalHeroLv).ToStringForever());
         }
         catch (System.Exception ex)
         {
@@ -148,7 +148,7 @@ public class AnalyticsManager : MonoBehaviour
         // 最遠關卡數
         try
         {
-            playerEventData[AchieveEnum.FarestMiles.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.FarestMiles).ToDODOLODODODOLODODODOLODODADADAString());
+            playerEventData[AchieveEnum.FarestMiles.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.FarestMiles).ToStringForever());
         }
         catch (System.Exception ex)
         {
@@ -161,7 +161,7 @@ public class AnalyticsManager : MonoBehaviour
         // 小怪擊殺數
         try
         {
-            playerEventData[AchieveEnum.MonsterKill.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.MonsterKill).ToDODOLODODODOLODODODOLODODADADAString());
+            playerEventData[AchieveEnum.MonsterKill.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.MonsterKill).ToStringForever());
         }
         catch (System.Exception ex)
         {
@@ -174,7 +174,7 @@ public class AnalyticsManager : MonoBehaviour
         // BOSS擊殺數
         try
         {
-            playerEventData[AchieveEnum.BossKill.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.BossKill).ToDODOLODODODOLODODODOLODODADADAString());
+            playerEventData[AchieveEnum.BossKill.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.BossKill).ToStringForever());
         }
         catch (System.Exception ex)
         {
@@ -187,7 +187,7 @@ public class AnalyticsManager : MonoBehaviour
         // 重生次數
         try
         {
-            playerEventData[AchieveEnum.Rebirth.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.Rebirth).ToDODOLODODODOLODODODOLODODADADAString());
+            playerEventData[AchieveEnum.Rebirth.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.Rebirth).ToStringForever());
         }
         catch (System.Exception ex)
         {
@@ -200,7 +200,7 @@ public class AnalyticsManager : MonoBehaviour
         // 召喚次數
         try
         {
-            playerEventData[AchieveEnum.SummonCall.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.SummonCall).ToDODOLODODODOLODODODOLODODADADAString());
+            playerEventData[AchieveEnum.SummonCall.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.SummonCall).ToStringForever());
         }
         catch (System.Exception ex)
         {
@@ -213,7 +213,7 @@ public class AnalyticsManager : MonoBehaviour
         // 地精醫院的總治療人數
         try
         {
-            playerEventData[AchieveEnum.Gnome.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.Gnome).ToDODOLODODODOLODODODOLODODADADAString());
+            playerEventData[AchieveEnum.Gnome.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.Gnome).ToStringForever());
         }
         catch (System.Exception ex)
         {
@@ -229,7 +229,7 @@ public class AnalyticsManager : MonoBehaviour
         // 英雄天賦點數
         try
         {
-            playerEventData[AchieveEnum.TalentPoint.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.TalentPoint).ToDODOLODODODOLODODODOLODODADADAString());
+            playerEventData[AchieveEnum.TalentPoint.ToString()] = int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.TalentPoint).ToStringForever());
         }
         catch (System.Exception ex)
         {

@@ -88,7 +88,7 @@ public class FightCharacter : MonoBehaviour
 			{
 				// A skin is applied only when a fourth skeleton entry exists and this achievement
 				// value is at least 1121.
-				if (int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.BecomeDeveloper).ToDODOLODODODOLODODODOLODODADADAString()) >= 1121 )
+				if (int.Parse(PlayerSave.Instance.GetAchieveValue(AchieveEnum.BecomeDeveloper).ToStringForever()) >= 1121 )
 					return true;
 			}
 			return false;

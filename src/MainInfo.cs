@@ -1268,7 +1268,7 @@ public class MainInfo : MonoBehaviour
                             var _val = PlayerSave.Instance.GetAchieveValue(AchieveEnum.BecomeDeveloper);
 
                             // (업적수치 1) 순록 여정을 통해 업적을 추가로 달성해야 함
-                            return int.Parse(_val.ToDODOLODODODOLODODODOLODODADADAString()) >= 1121;
+                            return int.Parse(_val.ToStringForever()) >= 1121;
                         }
                         break;
                     case 3:
@@ -1279,7 +1279,7 @@ public class MainInfo : MonoBehaviour
                             // 1회차 업적으로 부족 하다면, 중간에 도도 여정을 진입해서, 이 업적을 달성해야 함
                             var _val = PlayerSave.Instance.GetAchieveValue(AchieveEnum.BecomeDeveloper);
 
-                            return int.Parse(_val.ToDODOLODODODOLODODODOLODODADADAString()) >= 1121;
+                            return int.Parse(_val.ToStringForever()) >= 1121;
                         }
                         else if(_km == 778)
                         {

@@ -280,7 +280,7 @@ public class MainManager : MonoBehaviour
 
             SuperBigNum _crystalCount = MainCacheData.HasKey("OfflineCrystal") ? new SuperBigNum(MainCacheData.GetString("OfflineCrystal")) : SuperBigNum.Zero;
             _crystalCount += _obtainCrystal;
-            MainCacheData.SetString("OfflineCrystal", _crystalCount.ToDODOLODODODOLODODODOLODODADADAString());
+            MainCacheData.SetString("OfflineCrystal", _crystalCount.ToStringForever());
             return true;
         }
         return false;
@@ -1031,7 +1031,7 @@ public class MainManager : MonoBehaviour
         _childTRN = _UIParent.Find("Distance");
         _childTRN.GetComponent<UILabel>().text =
             MainInfo.GetLang("ui_005004");
-        _childTRN.GetChild(0).GetComponent<UILabel>().text = string.Format("{0} / {1} km", _loadedData.miles, _loadedData.achieve[(int)AchieveEnum.Distance].val.ToDODOLODODODOLODODODOLODODADADAString());
+        _childTRN.GetChild(0).GetComponent<UILabel>().text = string.Format("{0} / {1} km", _loadedData.miles, _loadedData.achieve[(int)AchieveEnum.Distance].val.ToStringForever());
 
         GameObject _CheckBtn = _UIParent.Find("CheckBtn").gameObject;
 

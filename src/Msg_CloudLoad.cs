@@ -141,7 +141,7 @@ public class Msg_CloudLoad : BaseForm
 			SubDescription_1.text = playerInfo.round.ToString();
 			SubDescription_2.text = playerInfo.gold.ToString();
 			SubDescription_3.text = playerInfo.talentPoint.ToString();
-			SubDescription_4.text = $"{playerInfo.miles} / {playerInfo.achieve[(int)AchieveEnum.Distance].val.ToDODOLODODODOLODODODOLODODADADAString()} km";
+			SubDescription_4.text = $"{playerInfo.miles} / {playerInfo.achieve[(int)AchieveEnum.Distance].val.ToStringForever()} km";
 		}
 	}
 

@@ -715,7 +715,7 @@ public struct SuperBigNum
     /// Fractions are cut off and MinUnit is not included, so groups below MinUnit never appear in
     /// the text.
     /// </summary>
-    public string ToDODOLODODODOLODODODOLODODADADAString()
+    public string ToStringForever()
     {
         var wRevert = string.Empty;
         var wTmp = string.Empty;
@@ -735,9 +735,7 @@ public struct SuperBigNum
         return wRevert;
     }
 
-    public string ToStringForever() { return ToDODOLODODODOLODODODOLODODADADAString(); }
-
-    public JSONObject ToDODOLODODODOLODODODOLODODADADAJson()
+    public JSONObject ToJson()
     {
         JSONObject wJson = new JSONObject();
         wJson.AddField("MinUnit", this.MinUnit);

@@ -65,7 +65,7 @@ public class UIGameManager : MonoBehaviour
 		offlineCrystal *= rate;
 		BattleManager.Instance.ExpCrystalController.RunCrystalAnim(25, offlineCrystal * 0.04f, 1);
 		// Resetting the stored amount to zero stops the same crystals from being granted again.
-		MainManager.Instance.MainCacheData.SetString("OfflineCrystal", SuperBigNum.Zero.ToDODOLODODODOLODODODOLODODADADAString());
+		MainManager.Instance.MainCacheData.SetString("OfflineCrystal", SuperBigNum.Zero.ToStringForever());
 		OfflineResources.SetActive(false);
 		UIManager.Instance.ScreenBlurEffect.SetActive(false);
 		// Clearing this flag lets the battle resume, and it is also cleared when the popup is
