@@ -48,7 +48,7 @@ public class CS_SEPlayer : MonoBehaviour
     /// Falls back to the AudioSource on the object named "GameManager". If that object has none,
     /// SEPlayer stays null.
     /// </summary>
-    void GanLinNiaGiBai()
+    void FindSEPlayer()
     {
         if (SEPlayer == null)
         {
@@ -119,7 +119,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
 
         // An index past the end plays the first clip. A negative index, or an empty list, throws
@@ -139,7 +139,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
 
         if (_Idx >= SEList.Count)
@@ -159,7 +159,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
 
         // Nothing changes when AudioManager.CheckContinue(true) is false.
@@ -204,7 +204,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
 
         if (!AudioManager.Instance.CheckContinue(true))
@@ -277,7 +277,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
 
         // Passes false to CheckContinue, unlike the other entry points.
@@ -296,7 +296,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
 
         if (!AudioManager.Instance.CheckContinue(true))
@@ -317,7 +317,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
         if (_set == null)
         {
@@ -331,7 +331,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
 
         SEPlayer.Stop();
@@ -341,7 +341,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
 
         if (!AudioManager.Instance.CheckContinue(true))
@@ -378,7 +378,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
 
         if (!AudioManager.Instance.CheckContinue(true))
@@ -428,7 +428,7 @@ public class CS_SEPlayer : MonoBehaviour
     {
         if (SEPlayer == null)
         {
-            GanLinNiaGiBai();
+            FindSEPlayer();
         }
 
         SEPlayer.loop = _isLoop;
