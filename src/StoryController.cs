@@ -402,7 +402,7 @@ public class StoryController : MonoBehaviour
 		if (_changeType) return;
 
         IsTalking = false;
-        // bug#12277 防呆
+        // 防呆
         if (!MainInfo.Instance.IsForceRebirth(CurStoryID))
             BattleManager.IsPauseFight = false;
 		
