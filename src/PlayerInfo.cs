@@ -674,15 +674,16 @@ public struct SuperBigNum
     }
 
     /// <summary>
-    /// Each step multiplies by _a.Digits[0] only, not by the whole value of _a. _b of 1 or less
-    /// returns _a unchanged.
+    /// Each step multiplies by the leading group of _a (with its thousandths) and shifts the unit
+    /// by that group's position. _b of 1 or less returns _a unchanged.
     /// </summary>
     public static SuperBigNum CCPower(SuperBigNum _a, int _b)
     {
         SuperBigNum tSbn = _a;
         for (int i = _b-1; i > 0; i--)
         {
-            tSbn *= _a.Digits[0];
+            tSbn *= _a.t_metricFloat();
+            tSbn.MinUnit += _a.t_metricMaxSt();
             tSbn.refreshMetric(true);
         }
         return tSbn;

@@ -99,6 +99,8 @@ public class BattleJobsTests : World
         // The new enemy is whole (the killing tap's star may have hit it), or is a gem.
         SuperBigNum full = FormulaUtility.MaximumEnemyHP(1);
         Assert.True(Same(Battle.Enemy.HP, full) || Same(Battle.Enemy.HP, full - Battle.StarFallDamage) || Battle.Enemy.NpcInfo.id == 130000);
+        // The HP curve raises the km to a power: a value whose lowest group is zero squares too.
+        Assert.Equal("1.000M", SuperBigNum.CCPower(new SuperBigNum("1000"), 2).ToString(3));
     }
 
     [Fact]
